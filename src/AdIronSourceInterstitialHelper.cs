@@ -68,7 +68,7 @@ public class AdIronSourceInterstitialHelper : AdsHelper
 		}
 	}
 
-	public void Load(bool showIfAvailable, Action onNotAvailability = null)
+	public void Load(bool showIfAvailable = false, Action onNotAvailability = null)
 	{
 		if (ConnectionHelper.IsConnected)
 		{
@@ -109,7 +109,7 @@ public class AdIronSourceInterstitialHelper : AdsHelper
 		}
 	}
 
-	public void Show(Action onNotAvailability, Action onShowSuccess)
+	public void Show(Action onNotAvailability = null, Action onShowSuccess = null)
 	{
 		try
 		{

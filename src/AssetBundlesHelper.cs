@@ -33,6 +33,7 @@ public class AssetBundlesHelper : MonoBehaviour
 	//                          first one will run from 0 to 1 and then second one will run from 2 to 3
 	public void GetContent<T>(string bundleURL, string fileName, System.Action<object, int> result, float startProcess = 0f, float endProcess = 1f)
 	{
+		StartCoroutine(DoGetContent<T>(bundleURL, fileName, result, startProcess, endProcess));
 	}
 
 	/// <summary>

@@ -2109,7 +2109,7 @@ public class GameUIManager : MonoBehaviour
                 PlayerPrefs.Save();
 
                 //Save to client
-                StorageHelper.SaveData("UserData", UserData);
+                StorageHelper.SaveData<UserData>("UserData", UserData);
             }
 
             //Save to cloud

@@ -22,6 +22,8 @@ public class OneSignalHelper : MonoBehaviour {
             { "kOSSettingsAutoPrompt", true },
             { "kOSSettingsInAppLaunchURL", true }
         })
+        .HandleNotificationReceived(HandleNotificationReceived)
+        .HandleNotificationOpened(HandleNotificationOpened)
         .EndInit();
 
         // The callback only logs whether the user accepted.

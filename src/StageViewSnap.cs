@@ -380,7 +380,7 @@ public class StageViewSnap : MonoBehaviour
 			// error toast is shown.
 			if (ConnectionHelper.IsConnected)
 			{
-				GameUIManager.instance.ResetGameData();
+				GameUIManager.instance.ResetGameData(false);
 			}
 			else
 			{

@@ -76,6 +76,7 @@ namespace Evvezo.CrossPromotion
         
         private void Start()
         {
+            imageCross.GetComponent<Button>().onClick.AddListener(OnClick);
             Application.RequestAdvertisingIdentifierAsync((advertising, trackingEnabled, error) =>
             {
                 Debug.Log("advertisingId2 " + advertising + "," + trackingEnabled + "," + error);

@@ -88,8 +88,10 @@ public class Scene
         Add<TouchPanelEventScript>(game.touchPanel.transform);
         foreach (var t in new[] { game.pauseGroup, game.resumeGroup, game.touchPanel }) t.transform.SetParent(game.gamePlayCanvas.transform);
         game.resumeGroup.SetActive(false);
+        game.imageLoad.fillAmount = 0f;
         game.touchPanel.SetActive(false);
         game.menuBottom.state = UIAnimation.State.IsShow;
+        game.menuBottom.transform.SetParent(game.stagesCanvas.transform);
         var prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);
         s.map.toastPerfectPrefab = Add<ToastPerfect>(prefabs.transform, "toastPerfect");

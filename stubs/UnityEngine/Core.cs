@@ -307,9 +307,10 @@ namespace UnityEngine
 
         public static void Post(Action action) { posted.Enqueue(action); }
 
+        /// <summary>Forgets the scene: every object reads as destroyed, as after a scene unload.</summary>
         public static void Reset()
         {
-            lock (live) live.Clear();
+            lock (live) { foreach (var o in live) o.destroyed = true; live.Clear(); }
             toDestroy.Clear();
             while (posted.TryDequeue(out _)) { }
             Time.Reset();

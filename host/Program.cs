@@ -22,14 +22,17 @@ public static class Program
 
         var clock = Stopwatch.StartNew();
         double last = 0, waitUntil = 0;
+        bool background = false;
         while (!EngineLoop.quitRequested)
         {
             double now = clock.Elapsed.TotalSeconds;
-            EngineLoop.Frame((float)Math.Min(now - last, 0.1));
+            // An app in the background gets no frames.
+            if (!background) EngineLoop.Frame((float)Math.Min(now - last, 0.1));
             last = now;
             while (now >= waitUntil && commands.TryTake(out var command))
             {
                 float wait = scene.Command(command);
+                background = command.Trim() == "background" || background && command.Trim() != "foreground";
                 if (wait > 0) waitUntil = now + wait;
             }
             Thread.Sleep(16);

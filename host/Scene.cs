@@ -30,7 +30,13 @@ public class Scene
 
         Add<ConnectionHelper>(r);
         var localization = Add<LocalizationHelper>(r);
-        localization.languagesToggle = new List<Toggle> { NewToggle(r, "en-UK", localization.LanguageToggle), NewToggle(r, "vi-VN", localization.LanguageToggle) };
+        var languages = Add<ToggleGroup>(r, "languages");
+        localization.languagesToggle = new[] { "en-UK", "vi-VN" }.Select(name =>
+        {
+            var toggle = NewToggle(languages.transform, name, localization.LanguageToggle);
+            toggle.group = languages;
+            return toggle;
+        }).ToList();
         Add<UILogView>(r);
         var ui = Add<UIManager>(r);
         Fill(ui);
@@ -38,7 +44,7 @@ public class Scene
         rhythm.audioSource = ui.musicAudioSource;
         Add<FirebaseHelper>(r).url = Settings.databaseFile;
         Add<AssetBundlesHelper>(r);
-        Add<GameHelper>(r);
+        Add<GameHelper>(r).androidAppUrl = "https://play.google.com/store/apps/details?id=" + Application.identifier;
         Add<AnalyticsHelper>(r);
         var gpg = Add<GooglePlayGamesHelper>(r);
         gpg.saveName = "PlayerOnCloud";
@@ -59,7 +65,7 @@ public class Scene
 
         var game = s.game = Add<GameUIManager>(r);
         foreach (var (field, kind) in new[] { ("splashCanvas", UIAnimation.Kind.Navigation), ("stagesCanvas", UIAnimation.Kind.Navigation),
-            ("gamePlayCanvas", UIAnimation.Kind.Navigation), ("menuTop", UIAnimation.Kind.Menu), ("menuBottom", UIAnimation.Kind.Menu),
+            ("gamePlayCanvas", UIAnimation.Kind.Navigation), ("menuTop", UIAnimation.Kind.Menu), ("menuBottom", UIAnimation.Kind.None),
             ("popupSettings", UIAnimation.Kind.Popup), ("popupAbout", UIAnimation.Kind.Popup) })
         {
             var anim = Add<UIAnimation>(game.transform, field);
@@ -70,6 +76,11 @@ public class Scene
         game.popupIAP = Popup<PopupIAP>(game.transform, "popupIAP");
         game.popupMesBox = Popup<PopupMesBox>(game.transform, "popupMesBox");
         game.popupTrackEditor = Popup<PopupTrackEditor>(game.transform, "popupTrackEditor");
+        // Each rewarded video lives on the popup that offers it, so only that one hears the SDK's events (OnEnable/OnDisable).
+        game.popupMesBox.videoReward = s.unlockVideo;
+        s.unlockVideo.transform.SetParent(game.popupMesBox.transform);
+        s.lifeVideo.transform.SetParent(game.popupIAP.transform);
+        s.rebornVideo.transform.SetParent(game.popupGameOver.transform);
         game.loadStageCanvas = new GameObject("loadStageCanvas", typeof(CanvasGroup)).transform;
         game.loadStageCanvas.SetParent(game.transform);
         Set(game, "restoreButton", Add<UIButtonRestore>(game.popupIAP.transform, "buttonRestore"));
@@ -103,6 +114,7 @@ public class Scene
             var view = Add<CharacterView>(characters.transform, "character_" + id);
             view.data = new CharacterData { id = id };
             view.characterToggle = NewToggle(view.transform, "toggleCharacter_" + id, _ => characters.Seclect());
+            view.characterToggle.group = characters.GetComponent<ToggleGroup>() ?? characters.gameObject.AddComponent<ToggleGroup>();
             return view;
         }).ToList();
         var maps = Add<MapListView>(game.menuBottom.transform, "maps");
@@ -111,6 +123,7 @@ public class Scene
             var view = Add<MapView>(maps.transform, "map_" + i);
             view.data = new MapData { id = id, valueToUnlock = i * 3 };
             view.mapToggle = NewToggle(view.transform, "toggleMap_" + i, _ => maps.Seclect());
+            view.mapToggle.group = maps.GetComponent<ToggleGroup>() ?? maps.gameObject.AddComponent<ToggleGroup>();
             return view;
         }).ToList();
         Button(game.menuBottom.transform, "buttonCharacters", characters.FillData);
@@ -129,8 +142,12 @@ public class Scene
             game.ScaleMapView(1.1f);
             game.popupIAP.ScaleOnBeat();
         });
-        ((Image)s.crossPromotion.GetType().GetField("imageCross", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(s.crossPromotion))
-            .gameObject.AddComponent<Button>().name = "imageCross";
+        var panelCR = Get<GameObject>(s.crossPromotion, "panelCR");
+        foreach (var part in new[] { "imageCross", "panel", "panelVideo", "panelSpecialUIFront", "panelSpecialUIBack", "panelSpecialUIInstall", "videoCross" })
+            (Get<UnityEngine.Object>(s.crossPromotion, part) is Component c ? c.transform : Get<GameObject>(s.crossPromotion, part).transform).SetParent(panelCR.transform);
+        Get<Image>(s.crossPromotion, "imageCross").gameObject.AddComponent<Button>();
+        panelCR.SetActive(false);
+        rhythm.toggleActionOnRhythm.isOn = true;
         s.Join();
         s.root.SetActive(true);
         return s;
@@ -179,9 +196,9 @@ public class Scene
         rebornVideo.OnFinished.AddListener(Continue);
         unlockVideo.OnFinished.AddListener(g.UnlockStage);
         lifeVideo.OnFinished.AddListener(g.BonusLife);
-        g.popupMesBox.videoReward = unlockVideo;
 
         var shop = g.popupIAP;
+        shop.discountTimeText.transform.SetParent(shop.buttonVipDisCount.transform);
         Buy(shop.buttonRemoveAds, "com.evvezo.db.remove_ads", id => g.IAP_RemoveAds());
         Buy(shop.buttonVip, "com.evvezo.db.vip", g.IAP_VIP);
         Buy(shop.buttonVipDisCount, "com.evvezo.db.vip_discount", g.IAP_VIP);
@@ -198,7 +215,7 @@ public class Scene
 
         var card = stageList.stageViewTemplate;
         card.button.onClick.AddListener(card.Click);
-        Button(crossPromotion.transform, "buttonCloseCross", crossPromotion.OnClose);
+        Button(Get<GameObject>(crossPromotion, "panelCR").transform, "buttonCloseCross", crossPromotion.OnClose);
     }
 
     /// <summary>One input line (README.md lists them); returns the seconds to wait before the next one.</summary>
@@ -317,6 +334,11 @@ public class Scene
         var toggle = Add<Toggle>(parent, name);
         toggle.onValueChanged.AddListener(_ => onChanged(toggle));
         return toggle;
+    }
+
+    static T Get<T>(object target, string field)
+    {
+        return (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
     }
 
     static void Set(object target, string field, object value)

@@ -171,7 +171,7 @@ public class MapRegenaration : MonoBehaviour
 }
 
 /// <summary>
-/// The ball on the road: the first tap starts the run, each later tap takes the next turn.
+/// The ball on the road: the first tap starts the run, each tap takes the next turn in its range.
 /// </summary>
 [Serializable]
 public class Player
@@ -264,7 +264,6 @@ public class Player
         if (!isStart)
         {
             StartRun();
-            return;
         }
 
         character.Jump();

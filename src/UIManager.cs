@@ -71,7 +71,7 @@ public class UIManager : MonoBehaviour
         int id = ++musicPlayId;
 
         AudioClip clip;
-        if (!allMusics.TryGetValue(source, out clip))
+        if (source == null || !allMusics.TryGetValue(source, out clip))
         {
             playMusicIsChecking = false;
             UILogView.LogError("[UIManager] Music not found: " + source);

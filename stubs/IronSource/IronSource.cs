@@ -53,6 +53,20 @@ public static class IronSourceEvents
     public static event Action<IronSourceError> onRewardedVideoAdShowFailedEvent;
     public static event Action onRewardedVideoAdClosedEvent;
 
+    // A new device: no handler of the last one is left.
+    static IronSourceEvents() => EngineLoop.OnReset += () =>
+    {
+        onInterstitialAdReadyEvent = null;
+        onInterstitialAdLoadFailedEvent = null;
+        onInterstitialAdShowSucceededEvent = null;
+        onInterstitialAdShowFailedEvent = null;
+        onInterstitialAdClosedEvent = null;
+        onRewardedVideoAvailabilityChangedEvent = null;
+        onRewardedVideoAdRewardedEvent = null;
+        onRewardedVideoAdShowFailedEvent = null;
+        onRewardedVideoAdClosedEvent = null;
+    };
+
     // Raised by the agent through EngineLoop.Post.
     internal static void InterstitialReady() => onInterstitialAdReadyEvent?.Invoke();
     internal static void InterstitialLoadFailed(IronSourceError error) => onInterstitialAdLoadFailedEvent?.Invoke(error);
@@ -77,6 +91,8 @@ public class IronSource
     string userId;
 
     public static IronSource Agent { get; } = new IronSource();
+
+    static IronSource() => EngineLoop.OnReset += () => Agent.initialized = Agent.interstitialReady = Agent.rewardedVideoAvailable = false;
 
     public static string unityVersion() => "stand-in";
 

@@ -110,6 +110,10 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
+            // Components the type requires are added first, as Unity does.
+            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                    if (t != null && GetComponent(t) == null) AddComponent(t);
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             components.Add(c);
@@ -334,7 +338,8 @@ namespace UnityEngine
             {
                 Coroutine[] cos;
                 lock (mb.coroutines) { mb.coroutines.RemoveAll(x => x.done); cos = mb.coroutines.ToArray(); }
-                foreach (var co in cos) co.Step();
+                // As in Unity, a coroutine started this frame goes on from its first yield on the next frame.
+                foreach (var co in cos) if (co.startFrame != Time.frameCount) co.Step();
             }
             OnFrame?.Invoke(Time.deltaTime);
             foreach (var b in behaviours) if (b.started && b.isActiveAndEnabled && !b.destroyed) Send(b, "LateUpdate");
@@ -543,6 +548,7 @@ namespace UnityEngine
         readonly MonoBehaviour owner;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal volatile bool done;
+        internal readonly int startFrame = Time.frameCount;
         Func<bool> waiting;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)

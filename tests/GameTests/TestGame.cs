@@ -47,6 +47,7 @@ public class TestGame
         GameHelper.ironSourceInit = false;
         GooglePlayGamesHelper.isInitialized = false;
         GooglePlayGamesHelper.isBusy = false;
+        ((System.Collections.IList)typeof(ToastPerfect).GetField("allToast", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
 
         prepare?.Invoke(data);
         scene = Scene.Build();

@@ -27,9 +27,22 @@ namespace UnityEngine.UI
         public class ToggleEvent : UnityEvent<bool> { }
 
         private bool m_IsOn;
+        private ToggleGroup m_Group;
 
         public ToggleEvent onValueChanged = new ToggleEvent();
 
+        public ToggleGroup group
+        {
+            get { return m_Group; }
+            set
+            {
+                m_Group?.toggles.Remove(this);
+                m_Group = value;
+                m_Group?.toggles.Add(this);
+            }
+        }
+
+        /// <summary>In a group, a toggle turned on turns the others off, and the last one on stays on.</summary>
         public bool isOn
         {
             get { return m_IsOn; }
@@ -37,12 +50,20 @@ namespace UnityEngine.UI
             {
                 if (m_IsOn == value) return;
                 m_IsOn = value;
-                onValueChanged.Invoke(value);
+                if (m_Group != null && (m_IsOn || !m_Group.toggles.Exists(t => t.m_IsOn)))
+                {
+                    m_IsOn = true;
+                    foreach (var t in m_Group.toggles.ToArray()) if (t != this) t.isOn = false;
+                }
+                onValueChanged.Invoke(m_IsOn);
             }
         }
     }
 
-    public class ToggleGroup : MonoBehaviour { }
+    public class ToggleGroup : MonoBehaviour
+    {
+        internal readonly System.Collections.Generic.List<Toggle> toggles = new System.Collections.Generic.List<Toggle>();
+    }
 
     public class Slider : Selectable
     {

@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Facebook.Unity;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SocialTests
+{
+    static TestGame Start(string player, Action<string> prepare = null)
+    {
+        var t = new TestGame(prepare);
+        HostSettings.googlePlayer = player;
+        HostLog.lines.Clear();
+        t.Boot();
+        Press(t, "buttonSettings");
+        return t;
+    }
+
+    static void Press(TestGame t, string name)
+    {
+        t.scene.Press(name);
+        t.Run(1);
+    }
+
+    static UserData User => GameUIManager.UserData;
+
+    static PlayerOnCloud Cloud(TestGame t)
+    {
+        PlayerOnCloud cloud = null;
+        GooglePlayGamesHelper.instance.LoadGameData<PlayerOnCloud>((status, c) => cloud = c);
+        t.RunUntil(() => cloud != null, 2);
+        return cloud;
+    }
+
+    [Theory]
+    [InlineData("Alice")]
+    [InlineData(null)]
+    public void SignInAtBootFollowsThePlayerAndTheButtonSignsOut(string player)
+    {
+        var t = Start(player, d => File.WriteAllText(Path.Combine(d, "PlayerPrefs.json"), "{\"authenticated\":1}"));
+        Assert.Equal(player != null, GooglePlayGamesHelper.IsAuthenticated());
+        Assert.Equal(player != null, GooglePlayGamesHelper.instance.authenticatedToggle.isOn);
+
+        Press(t, "buttonGooglePlay");
+        Assert.False(GooglePlayGamesHelper.IsAuthenticated());
+        Assert.False(GooglePlayGamesHelper.instance.authenticatedToggle.isOn);
+        Assert.Equal(0, PlayerPrefs.GetInt("authenticated"));
+        Assert.False(GooglePlayGamesHelper.isBusy);
+        if (player != null) return;
+        Assert.Equal(LocalizationHelper.Key("UnableToLoadGame"), UIToast.instance.message.text);
+        Press(t, "buttonLeaderboard");
+        Assert.DoesNotContain(HostLog.lines, l => l.StartsWith("[GooglePlayGames] score"));
+    }
+
+    [Theory]
+    [InlineData(5, 2, 5)]
+    [InlineData(5, 9, 9)]
+    public void SignInTakesTheCloudWithMorePerfectsElseSavesTheLocalData(int cloud, int local, int merged)
+    {
+        var t = Start("Alice");
+        Press(t, "buttonGooglePlay");
+        Assert.Equal(LocalizationHelper.Key("UnableToLoadGame"), UIToast.instance.message.text);
+        User.totalPerfect = cloud;
+        Press(t, "buttonCloudSave");
+        Press(t, "buttonGooglePlay");
+        Assert.False(GooglePlayGamesHelper.IsAuthenticated());
+
+        User.totalPerfect = local;
+        Press(t, "buttonGooglePlay");
+        Assert.True(GooglePlayGamesHelper.IsAuthenticated());
+        Assert.Equal(merged, User.totalPerfect);
+        Assert.Equal(merged, Cloud(t).totalPerfect);
+    }
+
+    // Another device saves every stage unlocked, later or earlier than this device's save.
+    [Theory]
+    [InlineData(1, true)]
+    [InlineData(-1, false)]
+    public void CloudLoadResolvesAConflictByTimeThenTakesMoreUnlockedStages(int otherDeviceHours, bool replaced)
+    {
+        var t = Start("Alice");
+        Press(t, "buttonGooglePlay");
+        Press(t, "buttonCloudSave");
+        var file = Path.Combine(t.data, "PlayGamesSavedGames.json");
+        var slot = (JObject)JObject.Parse(File.ReadAllText(file)).Properties().Single().Value;
+        var other = JObject.Parse(Encoding.ASCII.GetString((byte[])slot["data"]));
+        foreach (var s in other["stages"]) s["unlock"] = 1;
+        slot["data"] = Encoding.ASCII.GetBytes(other.ToString(Formatting.None));
+        slot["version"] = (int)slot["version"] + 1;
+        slot["modified"] = DateTime.Now.AddHours(otherDeviceHours);
+        File.WriteAllText(file, slot.Parent.Parent.ToString());
+        int before = User.stages.Count(x => x.unlock == 1);
+
+        Press(t, "buttonCloudLoad");
+        Assert.Contains(HostLog.lines, l => l.StartsWith("[GooglePlayGames] conflict"));
+        Assert.Equal(replaced ? User.stages.Count : before, User.stages.Count(x => x.unlock == 1));
+        Assert.False(GooglePlayGamesHelper.isBusy);
+    }
+
+    [Fact]
+    public void LeaderboardSignsInAndShowsTheScoreAndAchievementsCountProgress()
+    {
+        var t = Start("Alice");
+        User.totalPerfect = 7;
+        foreach (var s in User.stages.Take(3)) { s.unlock = 1; s.rank = 3; s.totalPlay = 2; }
+        Press(t, "buttonLeaderboard");
+        Assert.Contains("[GooglePlayGames] leaderboard YOUR_LEADERBOARD_PERFECT_ID: Alice 7", HostLog.lines);
+
+        t.game.GPGAchievement();
+        t.Run(1);
+        Press(t, "buttonAchievements");
+        Assert.Contains("[GooglePlayGames] achievements: YOUR_ACHIEVEMENT_WAY_SERIES_ID 3 steps, YOUR_ACHIEVEMENT_WAY_TRILOGY_ID 3 steps, "
+            + "YOUR_ACHIEVEMENT_FLAWLESS_ID 3 steps, YOUR_ACHIEVEMENT_SHOW_OFF_ID 9 steps, YOUR_ACHIEVEMENT_SHINE_BRIGHT_ID 6 steps", HostLog.lines);
+    }
+
+    [Theory]
+    [InlineData("admin@example.com", true)]
+    [InlineData("player@example.com", false)]
+    [InlineData(null, false)]
+    public void EditTrackOpensTheEditorOnlyForAnAdmin(string email, bool opens)
+    {
+        var t = Start(null);
+        HostSettings.facebookUser = email;
+        GameUIManager.GameConfig.admin = new List<string> { "admin@example.com" };
+        Press(t, "buttonEditTrack");
+        Assert.Equal(opens, t.game.popupTrackEditor.GetComponent<UIAnimation>().state == UIAnimation.State.IsShow);
+        if (opens) Assert.Contains("name: The Dubsteps", t.game.popupTrackEditor.fieldsText.text);
+        else Assert.Equal("You're NOT admin...", UIToast.instance.message.text);
+    }
+
+    [Fact]
+    public void FacebookLoginShareInviteAndLogout()
+    {
+        var t = Start(null);
+        HostSettings.facebookUser = "player@example.com";
+        foreach (var button in new[] { "buttonFacebookLogin", "buttonFacebookShare", "buttonFacebookInvite", "buttonFacebookLogout" })
+            Press(t, button);
+        Assert.False(FB.IsLoggedIn);
+        HostSettings.facebookUser = null;
+        Press(t, "buttonFacebookLogin");
+        Assert.Equal(new[] { "[Facebook] Login: True", "[Facebook] Share: True", "[Facebook] Invite: True", "[Facebook] Login: False" },
+            HostLog.lines.Where(l => l.StartsWith("[Facebook] Login:") || l.StartsWith("[Facebook] Share:") || l.StartsWith("[Facebook] Invite:")));
+    }
+}

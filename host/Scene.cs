@@ -169,7 +169,7 @@ public class Scene
         Button(settings, "buttonResetData", () => g.ResetGameData(true));
         Button(settings, "buttonEditTrack", g.EditTrack);
         Button(settings, "buttonLeaderboard", g.GPGLeaderBoardPerfectShow);
-        Button(settings, "buttonAchievements", g.GPGAchievementsShow);
+        Button(settings, "buttonAchievements", () => { g.GPGAchievement(); g.GPGAchievementsShow(); });
         Button(settings, "buttonCloudSave", g.GPGSave);
         Button(settings, "buttonCloudLoad", g.GPGLoad);
         var signIn = Button(settings, "buttonGooglePlay", null);

@@ -18,8 +18,10 @@ namespace UnityEngine.Networking
         readonly CancellationTokenSource cancel = new CancellationTokenSource();
         volatile bool done;
         volatile float received;
+        readonly int startFrame = Time.frameCount;
 
-        public bool isDone => done;
+        // As in Unity, a transfer is never done in the frame that started it.
+        public bool isDone => done && (Time.frameCount != startFrame || !EngineLoop.IsMainThread);
         public float progress => done ? 1f : received;
         public string error { get; private set; }
         public byte[] bytes { get; private set; }
@@ -51,7 +53,8 @@ namespace UnityEngine.Networking
                 return;
             }
             if (uri.Scheme != "http" && uri.Scheme != "https") { error = "Unsupported protocol"; return; }
-            if (!HostSettings.online) { error = "Couldn't resolve host name"; return; }
+            // The device's network is this machine only: any other host name does not resolve.
+            if (!HostSettings.online || !uri.IsLoopback) { error = "Couldn't resolve host name"; return; }
 
             var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, uri);
             if (postData != null)

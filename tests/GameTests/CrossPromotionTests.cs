@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
@@ -32,9 +33,9 @@ public class CrossPromotionTests
     static bool Shown(TestGame t) => t.scene.Screen().Contains("imageCross");
 
     // Files and the report server answer in real time, while frames run faster than that.
-    static void Until(TestGame t, System.Func<bool> condition) => t.RunUntil(() => { Thread.Sleep(2); return condition(); }, 10);
+    static void Until(TestGame t, Func<bool> condition) => t.RunUntil(() => { Thread.Sleep(2); return condition(); }, 10);
 
-    static TestGame Boot(System.Action<string> prepare, bool online = false, string advertisingId = "38a7c1f0-5b2e-4d19-9c6a-0f3e2b7d4a61")
+    static TestGame Boot(Action<string> prepare, bool online = false, string advertisingId = "38a7c1f0-5b2e-4d19-9c6a-0f3e2b7d4a61")
     {
         var t = new TestGame(prepare, online);
         HostSettings.advertisingId = advertisingId;

@@ -111,11 +111,10 @@ public class SocialTests
         Press(t, "buttonLeaderboard");
         Assert.Contains("[GooglePlayGames] leaderboard YOUR_LEADERBOARD_PERFECT_ID: Alice 7", HostLog.lines);
 
-        t.game.GPGAchievement();
-        t.Run(1);
         Press(t, "buttonAchievements");
-        Assert.Contains("[GooglePlayGames] achievements: YOUR_ACHIEVEMENT_WAY_SERIES_ID 3 steps, YOUR_ACHIEVEMENT_WAY_TRILOGY_ID 3 steps, "
-            + "YOUR_ACHIEVEMENT_FLAWLESS_ID 3 steps, YOUR_ACHIEVEMENT_SHOW_OFF_ID 9 steps, YOUR_ACHIEVEMENT_SHINE_BRIGHT_ID 6 steps", HostLog.lines);
+        foreach (var step in new[] { "WAY_SERIES_ID +3", "WAY_TRILOGY_ID +3", "FLAWLESS_ID +3", "SHOW_OFF_ID +9", "SHINE_BRIGHT_ID +6" })
+            Assert.Contains("[GooglePlayGames] achievement YOUR_ACHIEVEMENT_" + step + " = " + step.Split('+')[1] + " steps", HostLog.lines);
+        Assert.Contains(HostLog.lines, l => l.StartsWith("[GooglePlayGames] achievements:"));
     }
 
     [Theory]

@@ -13,6 +13,9 @@ public class TestGame
 
     public GameUIManager game { get { return scene.game; } }
 
+    // Downloads, database tasks and test servers run on the thread pool while frames run fast: keep threads at hand.
+    static TestGame() { System.Threading.ThreadPool.SetMinThreads(64, 64); }
+
     /// <param name="prepare">writes files into the new data folder before the scene loads</param>
     public TestGame(Action<string> prepare = null, bool online = false, string identifier = "com.example.game")
     {
@@ -47,6 +50,10 @@ public class TestGame
         GameHelper.ironSourceInit = false;
         GooglePlayGamesHelper.isInitialized = false;
         GooglePlayGamesHelper.isBusy = false;
+        Evvezo.CrossPromotion.InHouseCrossPromotion.onShowAds = Evvezo.CrossPromotion.InHouseCrossPromotion.onCloseAds = null;
+        Evvezo.CrossPromotion.InHouseCrossPromotion.onClickAds = Evvezo.CrossPromotion.InHouseCrossPromotion.onResumeAppFromAds = null;
+        Evvezo.CrossPromotion.InHouseCrossPromotion.onLogEvent = null;
+        lock (HostLog.lines) HostLog.lines.Clear();
         ((System.Collections.IList)typeof(ToastPerfect).GetField("allToast", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
 
         prepare?.Invoke(data);

@@ -14,8 +14,6 @@ namespace UnityEngine
 
         public virtual string name { get { return m_Name; } set { m_Name = value; } }
 
-        public int GetInstanceID() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
-
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
 
         public static implicit operator bool(Object o) { return !IsNull(o); }
@@ -31,7 +29,7 @@ namespace UnityEngine
 
         public override bool Equals(object other) { return other is Object o ? this == o : other == null && IsNull(this); }
 
-        public override int GetHashCode() { return GetInstanceID(); }
+        public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
 
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
@@ -150,10 +148,8 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform { get { return gameObject.transform; } }
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
-        public string tag { get; set; }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
-        public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return gameObject.GetComponentsInChildren<T>(includeInactive); }
     }
@@ -204,19 +200,6 @@ namespace UnityEngine
 
         public void StopAllCoroutines() { lock (coroutines) foreach (var co in coroutines) co.done = true; }
 
-        public void Invoke(string methodName, float time)
-        {
-            var m = EngineLoop.Message(GetType(), methodName, 0);
-            StartCoroutine(Delayed(time, () => m.Invoke(this, null)));
-        }
-
-        static IEnumerator Delayed(float time, Action action)
-        {
-            yield return new WaitForSeconds(time);
-            action();
-        }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class Transform : Component, IEnumerable
@@ -225,21 +208,12 @@ namespace UnityEngine
         private Transform m_Parent;
         public Vector3 localPosition;
         public Vector3 localScale = Vector3.one;
-        public Quaternion localRotation = Quaternion.identity;
 
         public Transform parent { get { return m_Parent; } set { SetParent(value); } }
-
-        public int childCount { get { return children.Count; } }
 
         public Transform GetChild(int index) { return children[index]; }
 
         public Transform root { get { return m_Parent == null ? this : m_Parent.root; } }
-
-        public Transform Find(string n) { return children.FirstOrDefault(x => x.name == n); }
-
-        public int GetSiblingIndex() { return m_Parent == null ? 0 : m_Parent.children.IndexOf(this); }
-
-        public void SetAsLastSibling() { if (m_Parent != null) { m_Parent.children.Remove(this); m_Parent.children.Add(this); } }
 
         public void SetParent(Transform newParent) { SetParent(newParent, true); }
 
@@ -261,16 +235,12 @@ namespace UnityEngine
             set { localPosition = m_Parent == null ? value : value - m_Parent.position; }
         }
 
-        public Vector3 lossyScale { get { return m_Parent == null ? localScale : Vector3.Scale(m_Parent.lossyScale, localScale); } }
-
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
     }
 
     public class RectTransform : Transform
     {
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100f, 100f);
         public Vector2 offsetMin;
         public Vector2 offsetMax;
@@ -306,8 +276,6 @@ namespace UnityEngine
         internal static IEnumerable<Object> Live() { lock (live) return live.ToArray(); }
 
         internal static void Register(Object o) { lock (live) live.Add(o); }
-
-        public static T[] FindAll<T>() { return Live().OfType<T>().ToArray(); }
 
         public static void Post(Action action) { posted.Enqueue(action); }
 
@@ -525,16 +493,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public abstract class CustomYieldInstruction : IEnumerator
-    {
-        public abstract bool keepWaiting { get; }
-        public object Current { get { return null; } }
-        public bool MoveNext() { return keepWaiting; }
-        public virtual void Reset() { }
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         public virtual bool isDone { get; protected set; }
@@ -580,7 +538,6 @@ namespace UnityEngine
                         return;
                     case Coroutine c: waiting = () => c.done; return;
                     case AsyncOperation op: waiting = () => op.isDone; return;
-                    case CustomYieldInstruction cy: waiting = () => !cy.keepWaiting; return;
                     case IEnumerator nested: stack.Push(nested); continue;
                     default: return;
                 }

@@ -4,12 +4,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -160,64 +157,40 @@ public class ContentTests
         using (var writer = new StreamWriter(archive.CreateEntry("Levels/level1.txt").Open())) writer.Write("road");
         var files = new Dictionary<string, byte[]> { ["/a.wav"] = File.ReadAllBytes(Path.Combine(HostSettings.resourcesPath, "Sounds", "get_star_1.wav")),
             ["/a.mid"] = new byte[] { 1, 2, 3 }, ["/bundle"] = zip.ToArray() };
-        var port = new TcpListener(IPAddress.Loopback, 0);
-        port.Start();
-        var url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-        port.Stop();
-        var server = new HttpListener();
-        server.Prefixes.Add(url);
-        server.Start();
-        Task.Run(() =>
+        using var server = new FileServer(files);
+        var url = server.url;
+        var ab = AssetBundlesHelper.instance;
+        (object asset, int status) Call(Action<Action<object, int>> call)
         {
-            while (server.IsListening)
-                try
-                {
-                    var c = server.GetContext();
-                    c.Response.StatusCode = files.TryGetValue(c.Request.Url.AbsolutePath, out var body) ? 200 : 404;
-                    if (body != null) c.Response.OutputStream.Write(body);
-                    c.Response.Close();
-                }
-                catch (Exception) { }
-        });
-        try
-        {
-            var ab = AssetBundlesHelper.instance;
-            (object asset, int status) Call(Action<Action<object, int>> call)
-            {
-                (object, int)? r = null;
-                call((a, s) => r = (a, s));
-                BootTests.Until(t, () => r != null);
-                return r.Value;
-            }
-            const int done = (int)AssetBundleStatus.Done;
-
-            var clip = Call(cb => ab.GetContent<AudioClip>(url + "a.wav", "a.wav", cb));
-            Assert.Equal(done, clip.status);
-            Assert.True(((AudioClip)clip.asset).length > 0 && ab.IsCached("a.wav"));
-            foreach (var from in new[] { "a.mid", "moved" })
-            {
-                var midi = Call(cb => ab.GetContent<byte[]>(url + from, "a.mid", cb));
-                Assert.Equal(done, midi.status);
-                Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])midi.asset);
-            }
-            Assert.Equal((null, (int)AssetBundleStatus.UrlNotFound), Call(cb => ab.GetContent<byte[]>(url + "moved", "b.mid", cb)));
-            ab.Delete("a.mid");
-            Assert.False(ab.IsCached("a.mid") || ab.IsCached("b.mid"));
-
-            var level = Call(cb => ab.GetAsset<TextAsset>(url + "bundle", 1, "level1", cb));
-            Assert.Equal(("road", done), (((TextAsset)level.asset).text, level.status));
-            Assert.True(ab.IsCached(url + "bundle", 1) && !ab.IsCached(url + "bundle", 2));
-            Assert.Equal((int)AssetBundleStatus.AssetNotFound, Call(cb => ab.GetAsset<TextAsset>(url + "bundle", 1, "level2", cb)).status);
-            Assert.Equal((int)AssetBundleStatus.AssetNull, Call(cb => ab.GetAsset<TextAsset>(url + "bundle", 1, "", cb)).status);
-            var bundle = Call(cb => ab.GetAssetBundle(url + "bundle", 1, (b, s) => cb(b, s)));
-            Assert.Equal(done, bundle.status);
-            Assert.Equal(new[] { "levels/level1.txt" }, ((AssetBundle)bundle.asset).GetAllAssetNames());
-            Assert.Equal((null, (int)AssetBundleStatus.UrlNotFound), Call(cb => ab.GetAssetBundle(url + "moved", 1, (b, s) => cb(b, s))));
+            (object, int)? r = null;
+            call((a, s) => r = (a, s));
+            BootTests.Until(t, () => r != null);
+            return r.Value;
         }
-        finally
+        const int done = (int)AssetBundleStatus.Done;
+
+        var clip = Call(cb => ab.GetContent<AudioClip>(url + "a.wav", "a.wav", cb));
+        Assert.Equal(done, clip.status);
+        Assert.True(((AudioClip)clip.asset).length > 0 && ab.IsCached("a.wav"));
+        foreach (var from in new[] { "a.mid", "moved" })
         {
-            server.Close();
+            var midi = Call(cb => ab.GetContent<byte[]>(url + from, "a.mid", cb));
+            Assert.Equal(done, midi.status);
+            Assert.Equal(new byte[] { 1, 2, 3 }, (byte[])midi.asset);
         }
+        Assert.Equal((null, (int)AssetBundleStatus.UrlNotFound), Call(cb => ab.GetContent<byte[]>(url + "moved", "b.mid", cb)));
+        ab.Delete("a.mid");
+        Assert.False(ab.IsCached("a.mid") || ab.IsCached("b.mid"));
+
+        var level = Call(cb => ab.GetAsset<TextAsset>(url + "bundle", 1, "level1", cb));
+        Assert.Equal(("road", done), (((TextAsset)level.asset).text, level.status));
+        Assert.True(ab.IsCached(url + "bundle", 1) && !ab.IsCached(url + "bundle", 2));
+        Assert.Equal((int)AssetBundleStatus.AssetNotFound, Call(cb => ab.GetAsset<TextAsset>(url + "bundle", 1, "level2", cb)).status);
+        Assert.Equal((int)AssetBundleStatus.AssetNull, Call(cb => ab.GetAsset<TextAsset>(url + "bundle", 1, "", cb)).status);
+        var bundle = Call(cb => ab.GetAssetBundle(url + "bundle", 1, (b, s) => cb(b, s)));
+        Assert.Equal(done, bundle.status);
+        Assert.Equal(new[] { "levels/level1.txt" }, ((AssetBundle)bundle.asset).GetAllAssetNames());
+        Assert.Equal((null, (int)AssetBundleStatus.UrlNotFound), Call(cb => ab.GetAssetBundle(url + "moved", 1, (b, s) => cb(b, s))));
     }
 
     static string Root([CallerFilePath] string path = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(path), "..", ".."));

@@ -11,44 +11,6 @@ using Xunit;
 
 public class LoadTests
 {
-    /// <summary>Serves files on 127.0.0.1; "/stall" never answers, other paths give 404.</summary>
-    sealed class Server : IDisposable
-    {
-        readonly HttpListener listener = new HttpListener();
-        public readonly string url;
-
-        public Server(Dictionary<string, byte[]> files)
-        {
-            var free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
-            free.Stop();
-            listener.Prefixes.Add(url);
-            listener.Start();
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        var c = listener.GetContext();
-                        if (c.Request.Url.AbsolutePath == "/stall") continue;
-                        if (files.TryGetValue(c.Request.Url.AbsolutePath, out var bytes))
-                        {
-                            c.Response.ContentLength64 = bytes.Length;
-                            c.Response.OutputStream.Write(bytes);
-                        }
-                        else c.Response.StatusCode = 404;
-                        c.Response.Close();
-                    }
-                }
-                catch (Exception) { }
-            }) { IsBackground = true }.Start();
-        }
-
-        public void Dispose() => listener.Close();
-    }
-
     static byte[] Wav(int samples)
     {
         var m = new MemoryStream();
@@ -81,7 +43,7 @@ public class LoadTests
     };
 
     /// <summary>Boots and gives the centred track the server's links, as the content database would.</summary>
-    static TestGame Open(Server server, bool online, string audio, string midi)
+    static TestGame Open(FileServer server, bool online, string audio, string midi)
     {
         var t = new TestGame(online: online).Boot();
         var track = GameUIManager.curTrack;
@@ -96,7 +58,7 @@ public class LoadTests
     [Fact]
     public void TheCentredCardDownloadsItsTrackWithProgressCachesItAndOpensThePlayScreen()
     {
-        var server = new Server(files);
+        var server = new FileServer(files);
         var t = Open(server, true, "a.wav", "m.mid");
         var texts = new HashSet<string>();
         Until(t, () =>
@@ -131,7 +93,7 @@ public class LoadTests
     [InlineData(true, "a.wav", "nonotes.mid", "#10")]
     public void ALoadFailureRollsBackToTheListWithItsError(bool online, string audio, string midi, string error)
     {
-        using var server = new Server(files);
+        using var server = new FileServer(files);
         var t = Open(server, online, audio, midi);
         var cache = Path.Combine(t.data, GameUIManager.curTrack.note);
         if (midi == "cached") File.WriteAllBytes(cache, new byte[0]);

@@ -44,7 +44,9 @@ public class Scene
         rhythm.audioSource = ui.musicAudioSource;
         Add<FirebaseHelper>(r).url = Settings.databaseFile;
         Add<AssetBundlesHelper>(r);
-        Add<GameHelper>(r).androidAppUrl = "https://play.google.com/store/apps/details?id=" + Application.identifier;
+        var gameHelper = Add<GameHelper>(r);
+        gameHelper.androidAppId = Application.identifier;
+        gameHelper.androidAppUrl = "https://play.google.com/store/apps/details?id=" + Application.identifier;
         Add<AnalyticsHelper>(r);
         var gpg = Add<GooglePlayGamesHelper>(r);
         gpg.saveName = "PlayerOnCloud";
@@ -185,6 +187,9 @@ public class Scene
         Button(settings, "buttonFacebookLogout", () => FacebookHelper.instance.Logout());
         Button(g.popupAbout.transform, "buttonCloseAbout", () => g.popupAbout.Hide());
         Button(settings, "buttonCloseSettings", () => g.popupSettings.Hide());
+        var editor = g.popupTrackEditor;
+        Button(editor.transform, "buttonSaveTrack", () => g.StartCoroutine(FirebaseHelper.SetGameContent(editor.track, (status, message) => UILogView.Log(message))));
+        Button(editor.transform, "buttonRemoveTrack", () => g.StartCoroutine(FirebaseHelper.RemoveGameContent(editor.track, (status, message) => UILogView.Log(message))));
 
         var over = g.popupGameOver;
         over.buttonBack.onClick.AddListener(over.BackToMain);

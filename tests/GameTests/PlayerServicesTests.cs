@@ -236,7 +236,7 @@ public class PlayerServicesTests
         Assert.Equal(ToastType.Notice, UIToast.instance.toastType);
         Press(t, "buttonRate", "buttonOK", "buttonFeedback");
         Assert.True(User.isRated);
-        Assert.Equal("http://play.google.com/store/apps/details?id=", Application.openedUrls[0]);
+        Assert.Equal("http://play.google.com/store/apps/details?id=" + Application.identifier, Application.openedUrls[0]);
         Assert.StartsWith("mailto:feedback@studio.example?subject=Feedback%20from%20", Application.openedUrls[1]);
 
         t.game.popupGameOver.buttonShare.onClick.Invoke();

@@ -34,9 +34,9 @@ public class CharacterView : MonoBehaviour
             int value = GameUIManager.UserData.stages.Sum(x=>x.rank);
             if (value < data.valueToUnlock)
             {
-                // Both branches set isUnlocked to true; only the caption differs, showing
-                // value/threshold while the sum is below it.
-                data.isUnlocked = true;
+                // Locked while the sum is below the threshold; the caption shows
+                // value/threshold.
+                data.isUnlocked = false;
                 characterToggle.interactable = data.isUnlocked;
                 description.text = LocalizationHelper.Key("Collect").ToLower() + "\n" + "<color=#FFCC00>" + value + "/" + data.valueToUnlock + "*" + "</color>" + "\n" + LocalizationHelper.Key("toUnlockIt").ToLower();   
             }

@@ -721,6 +721,9 @@ public class GameUIManager : MonoBehaviour
         MapRegenaration.instance.player.EnableTouch(true);
         MapRegenaration.instance.player.isCanTouch = false;
         touchPanel.SetActive(false);
+        pauseGroup.SetActive(true);
+        resumeGroup.SetActive(false);
+        menuTop.Hide();
 
         gamePlayCanvas.Hide();
         stagesCanvas.Show(true, null, () => {
@@ -731,6 +734,7 @@ public class GameUIManager : MonoBehaviour
 
             if (newTrackUnlock > 0)
             {
+                StageListView.ResetView();
                 StageListView.instance.uiListView.ScrollTo(newTrackUnlock + 1, true, 0f, null);
                 newTrackUnlock = 0;
             }
@@ -1036,7 +1040,7 @@ public class GameUIManager : MonoBehaviour
     {
         if (UserData != null && UserData.stages != null)
         {
-            var preStage = UserData.stages.FirstOrDefault(x=> x.numb == stage.numb - 1);
+            var preStage = UserData.stages.FirstOrDefault(x=> x.numb == stage.numb - 1 && UserData.tracks.Any(t => t.id == x.id && t.index == x.index));
             if (preStage != null && !string.IsNullOrEmpty(preStage.id))
             {
                 if (preStage.unlockTemp < DateTime.Now.Ticks && preStage.rank >= GetRankToUnlockNewStage())
@@ -1177,14 +1181,14 @@ public class GameUIManager : MonoBehaviour
         {
             foreach (var item in UserData.stages)
             {
-                item.unlock = 0;
+                item.unlock = 1;
             }
         }
         else
         {
             foreach (var item in UserData.stages)
             {
-                item.unlock = 1;
+                item.unlock = 0;
             }
         }
         StageListView.ResetView();
@@ -1792,6 +1796,8 @@ public class GameUIManager : MonoBehaviour
             // otherwise the local data is pushed to the cloud. Purchase flags from the cloud are
             // kept in both cases.
             GooglePlayGamesHelper.instance.LoadGameData<PlayerOnCloud>(((onLoadDone, onCloud) => {
+                // A slot never written loads as null: the local data then goes to the cloud.
+                onCloud = onCloud ?? ConvertToCloud(UserData);
                 if (onLoadDone == 1 && onCloud != null)
                 {
                     UILogView.Log("[GooglePlayGamesHelper]: LOAD from Cloud Perfect: " + onCloud.totalPerfect + "/" + UserData.totalPerfect);

@@ -168,6 +168,7 @@ public class LocalizationHelper : MonoBehaviour
                 {
                     SetLocalized(leastLocalize.name, status =>
                     {
+                        isLoaded = status;
                         if (StageListView.instance != null)
                         {
                             StageListView.instance.FillData(false, _ =>

@@ -33,9 +33,9 @@ public class MapView : MonoBehaviour
             int rank = GameUIManager.UserData.stages.Sum(x => x.rank);
             if (rank < data.valueToUnlock)
             {
-                // Every branch sets isUnlocked to true and makes the toggle interactable; only the
-                // description differs.
-                data.isUnlocked = true;
+                // Locked while the sum is below the threshold; the description shows the
+                // progress.
+                data.isUnlocked = false;
                 mapToggle.interactable = data.isUnlocked;
                 // Shows progress as "rank/valueToUnlock", for example 6/10, with the star mark in
                 // the colour tag.

@@ -131,8 +131,7 @@ public class TrackBase
     }
 
     /// <summary>
-    /// The defaults set first remain only for speed, smoothCam and zoomCam, which are not copied;
-    /// the later lines overwrite the other fields.
+    /// The defaults set first are overwritten by the track's own fields.
     /// </summary>
     public TrackBase(Track track)
     {
@@ -151,6 +150,10 @@ public class TrackBase
         urlMidi = track.urlMidi;
         isPublished = track.isPublished;
         updateTime = track.updateTime;
+        speed = track.speed;
+        level = track.level;
+        smoothCam = track.smoothCam;
+        zoomCam = track.zoomCam;
     }
 }
 

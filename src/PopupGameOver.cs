@@ -114,14 +114,16 @@ public class PopupGameOver : MonoBehaviour
                     // within the number of tracks with an id.
                     if (GameUIManager.newTrackUnlock + 1 <= GameUIManager.UserData.tracks.Count(x => !string.IsNullOrEmpty(x.id)))
                     {
+                        var nextTrack = GameUIManager.UserData.tracks[GameUIManager.newTrackUnlock + 1];
+                        var nextStage = GameUIManager.UserData.stages.First(x => x.id == nextTrack.id && x.index == nextTrack.index);
                         // The unlock and its toast happen only once, while that stage's unlock
                         // flag is still 0.
-                        if (GameUIManager.UserData.stages[GameUIManager.newTrackUnlock + 1].unlock== 0) {
+                        if (nextStage.unlock== 0) {
                             //Unlock new
-                            GameUIManager.UserData.stages[GameUIManager.newTrackUnlock + 1].unlock = 1;
-                            GameUIManager.UserData.stages[GameUIManager.newTrackUnlock + 1].unlockTemp = 0;
+                            nextStage.unlock = 1;
+                            nextStage.unlockTemp = 0;
 
-                            UIToast.instance.ShowUnlock(LocalizationHelper.Key("Unlocked") + " “" + GameUIManager.UserData.tracks[GameUIManager.newTrackUnlock + 1].name.Trim() + "”...");
+                            UIToast.instance.ShowUnlock(LocalizationHelper.Key("Unlocked") + " “" + nextTrack.name.Trim() + "”...");
                             // The first argument tells SaveUserData a new stage was unlocked;
                             // isSaved stops the plain save below from running too.
                             GameUIManager.SaveUserData(true, score, perfect, rank, process, false);

@@ -89,7 +89,7 @@ public class RhythmHelper : MonoBehaviour
 			}
 			else
 			{
-				lastValue = minValue;
+				lastValue = 0;
 			}
 
 			if (maxValue < lastValue)

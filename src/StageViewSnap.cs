@@ -284,8 +284,8 @@ public class StageViewSnap : MonoBehaviour
 				GameUIManager.curStage.unlockTemp = 0;
 			}
 				
-            // With no lives left, the IAP popup opens and nothing is loaded or unlocked.
-            if (GameUIManager.UserData.currentLife <= 0)
+            // With no lives left and no infinite life, the IAP popup opens and nothing is loaded or unlocked.
+            if (GameUIManager.UserData.currentLife <= 0 && GameUIManager.UserData.infinityLifeCountDown <= 0)
             {
                 GameUIManager.instance.popupIAP.Show();
                 return;

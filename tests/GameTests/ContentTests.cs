@@ -92,6 +92,9 @@ public class ContentTests
                 t.scene.root.GetComponentsInChildren<UITextLocalized>(true).First(x => x.key == "LoadingPleaseWait").text.text);
         }
         Assert.Equal(1, t.scene.stageList.uiListView.currentIndex);
+        foreach (var name in new[] { "buttonSettings", "buttonResetData", "buttonOK" }) { t.scene.Press(name); t.Run(1f); }
+        t.Boot();
+        Assert.NotEqual(LocalizationHelper.Key("Processing") + LocalizationHelper.Key("pleaseWait"), t.game.textStatus.text);
     }
 
     [Fact]
@@ -139,7 +142,7 @@ public class ContentTests
         }
         JToken Node() => JObject.Parse(File.ReadAllText(file))[FirebaseHelper.instance.gameContent];
         var saved = Node()["song"];
-        Assert.Equal(("Song", "http://127.0.0.1/song.mp3", 7, true, "2024-05-01", 0.135f, 5),
+        Assert.Equal(("Song", "http://127.0.0.1/song.mp3", 7, true, "2024-05-01", 0.2f, 9),
             ((string)saved["name"], (string)saved["urlAudio"], (int)saved["index"], (bool)saved["isPublished"], (string)saved["updateTime"], (float)saved["speed"], (int)saved["smoothCam"]));
         Assert.Null(saved["artist"] ?? saved["source"] ?? saved["note"]);
 

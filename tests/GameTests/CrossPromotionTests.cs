@@ -20,8 +20,8 @@ public class CrossPromotionTests
     static void Write(string data, string server = "http://127.0.0.1:9/", string appLink = OtherLink, string market = "", bool autoClose = false)
     {
         File.WriteAllBytes(Path.Combine(data, "promo.png"), Image);
-        object Item(string id, string link) => new { bundle_id = id, app_name = id, variants = new[] { new {
-            roll_out = 100, image_link = "file://" + Path.Combine(data, "promo.png"), video_link = "", app_link = link, market_link = market } } };
+        object Variant(int rollOut, string link) => new { roll_out = rollOut, image_link = "file://" + Path.Combine(data, "promo.png"), video_link = "", app_link = link, market_link = market };
+        object Item(string id, string link) => new { bundle_id = id, app_name = id, variants = new[] { Variant(0, link), Variant(100, link) } };
         File.WriteAllText(Path.Combine(data, "cross-promotion.json"), JsonConvert.SerializeObject(new
         {
             index_update = 3, roll_out = 50, type = "loop", caps_type = "none", caps = 0, loading_type = 0, time_wait_ads = 30, time_wait_video = 5,
@@ -63,7 +63,7 @@ public class CrossPromotionTests
         var t = Boot(d => Write(d));
         Until(t, () => Shown(t));
         Assert.True(GameUIManager.isShowingPromotionCross);
-        Assert.Contains(Analytics.events, e => e.name == "CRInhouse_Impression" && (string)e.data["link"] == OtherLink);
+        Assert.Contains(Analytics.events, e => e.name == "CRInhouse_Impression" && (string)e.data["link"] == OtherLink && (string)e.data["index_update"] == "1");
         Assert.Equal(Image, File.ReadAllBytes(Path.Combine(t.data, "AmaCross", "promo.jpg")));
 
         t.scene.Command("back");

@@ -152,6 +152,22 @@ public class PlayTests
     }
 
     [Fact]
+    public void HomeFromAPausedRunLeavesTheNextRunItsPauseButton()
+    {
+        var t = Play.Open();
+        Play.PlayTo(t, 4);
+        t.scene.Press("buttonPause");
+        t.RunUntil(() => t.scene.map.player.isPause, 0.5f);
+        t.Run(1f);
+        t.scene.Press("buttonHome");
+        t.RunUntil(() => t.game.stagesCanvas.state == UIAnimation.State.IsShow);
+        t.Run(1f);
+        Assert.DoesNotContain("buttonHome", t.scene.Screen());
+        Play.Start(t);
+        Assert.True(t.game.pauseGroup.activeSelf && !t.game.resumeGroup.activeSelf);
+    }
+
+    [Fact]
     public void ContinuesFromTheLastCheckpointAreFreeUntilAVideoIsAsked()
     {
         var t = Play.Open(online: true);
@@ -180,8 +196,10 @@ public class PlayTests
         var over = t.game.popupGameOver;
         var stage = GameUIManager.curStage;
         GameUIManager.GameConfig.countDieToRate = 3;
+        // The entry of a track the content dropped stays in the list.
+        GameUIManager.UserData.stages.Insert(1, new Stage { id = "dropped", index = 1, numb = 2 });
         Play.Die(t, 50);
-        Assert.Equal(1, GameUIManager.UserData.stages[2].unlock);
+        Assert.Equal(1, GameUIManager.UserData.stages.First(x => x.id == "Renegade_Melderia").unlock);
         Assert.Equal("Unlocked “Renegade”...", UIToast.instance.message.text);
         t.RunUntil(() => Play.Shown(over.buttonNext), 15f);
         Assert.True(Play.Shown(over.buttonBack) && Play.Shown(over.buttonRestart) && !Play.Shown(over.buttonRebornByNone));
@@ -193,6 +211,7 @@ public class PlayTests
         t.scene.Press("buttonBack");
         t.RunUntil(() => t.game.stagesCanvas.state == UIAnimation.State.IsShow && !StageListView.instance.uiListView.isChanging);
         Assert.Equal(2, StageListView.instance.uiListView.currentIndex);
+        Assert.True(StageListView.instance.uiListView.views[2].GetComponent<StageViewSnap>().numbText.gameObject.activeSelf);
         Assert.Equal(3, stage.totalPlay);
         Assert.Equal(UIAnimation.State.IsShow, t.game.popupMesBox.contentAnim.state);
         t.scene.Press("buttonOK");

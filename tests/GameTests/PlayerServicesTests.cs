@@ -53,16 +53,24 @@ public class PlayerServicesTests
     public void NextStageUnlocksByThePreviousStagesRank(int rank, int unlockDays, string id, int unlock)
     {
         GameUIManager.UserData = new UserData();
-        User.stages.Add(new Stage { numb = 1, id = id, rank = rank, unlockTemp = unlockDays == 0 ? 0 : DateTime.Now.AddDays(unlockDays).Ticks });
+        // The entry of a track the content dropped keeps its old numb and rank.
+        User.stages.Add(new Stage { numb = 1, id = "dropped", rank = 3, index = 4 });
+        User.stages.Add(new Stage { numb = 1, id = id, rank = rank, index = 1, unlockTemp = unlockDays == 0 ? 0 : DateTime.Now.AddDays(unlockDays).Ticks });
+        User.tracks.Add(new Track { id = id, index = 1 });
         Assert.Equal(unlock, GameUIManager.CheckTrackUnlock(new Stage { numb = 2 }).unlock);
     }
 
-    [Fact]
-    public void NoLivesOpensTheShopWhereAVideoGivesLives()
+    [Theory]
+    [InlineData(0)]
+    [InlineData(60)]
+    public void NoLivesOpensTheShopWhereAVideoGivesLives(long infinityLife)
     {
         var t = new TestGame(online: true).Boot();
         User.currentLife = 0;
+        User.infinityLifeCountDown = infinityLife;
         t.scene.Command("card 1");
+        // While an infinite life runs, the stage starts.
+        if (infinityLife > 0) { Assert.Equal(AssetBundleStatus.Checking, t.game.loadStage); return; }
         t.Run(0.5f);
         Assert.Equal(UIAnimation.State.IsShow, t.game.popupIAP.GetComponent<UIAnimation>().state);
         Assert.Equal(AssetBundleStatus.Done, t.game.loadStage);
@@ -166,19 +174,20 @@ public class PlayerServicesTests
         Assert.Equal(new[] { 0, 0, 1, 3 }, views.Select(v => v.data.valueToUnlock));
         Assert.True(list.notice.activeSelf);
         Assert.Contains("0/1*", views[2].description.text);
+        Assert.False(views[2].data.isUnlocked || views[2].characterToggle.interactable);
+        Press(t, "buttonCharacters");
+        Assert.False(list.notice.activeSelf);
 
+        User.stages[0].rank = 1;
+        Press(t, "buttonCharacters");
+        Assert.True(list.notice.activeSelf);
+        Assert.Equal("", views[2].description.text);
         Press(t, "toggleCharacter_star");
         Assert.Equal(1, User.currentChar);
         Assert.Same(views[2], GameUIManager.curCharView);
         Assert.False(views[1].characterToggle.isOn);
         Assert.Contains(Analytics.events, e => e.name == "CharacterSelect" && (string)e.data["id"] == "star");
         Assert.Contains("[FirebaseAnalytics] CharacterSelect {id=star}", HostLog.lines);
-
-        User.stages[0].rank = 1;
-        Press(t, "buttonCharacters");
-        Assert.False(list.notice.activeSelf);
-        Assert.Equal("", views[2].description.text);
-        Assert.True(views[2].characterToggle.isOn);
     }
 
     [Fact]
@@ -190,14 +199,17 @@ public class PlayerServicesTests
         Press(t, "buttonMaps");
         Assert.True(list.notice.activeSelf);
         Assert.Equal(new[] { "", "collect\n<color=#FFCC00>0/3*</color>\nto unlock it", "coming soon" }, views.Select(v => v.description.text));
+        Assert.False(views[1].data.isUnlocked || views[1].mapToggle.interactable);
+        Press(t, "buttonMaps");
+        Assert.False(list.notice.activeSelf);
 
-        Press(t, "toggleMap_1");
+        User.stages[0].rank = 3;
+        Press(t, "buttonMaps", "toggleMap_1");
+        Assert.True(list.notice.activeSelf);
         Assert.Equal(1, User.currentMap);
         Assert.Same(views[1], GameUIManager.curMapView);
         Assert.False(views[0].mapToggle.isOn);
         Assert.Contains(Analytics.events, e => e.name == "MapSelect" && (string)e.data["id"] == "forest");
-        Press(t, "buttonMaps");
-        Assert.False(list.notice.activeSelf);
     }
 
     [Fact]
@@ -209,10 +221,10 @@ public class PlayerServicesTests
         Press(t, "toggleBeatEffects");
         Assert.False(RhythmHelper.instance.onActionOnRhythm);
         Press(t, "toggleUnlockAll");
-        Assert.All(User.stages.Where(s => s.numb > 1), s => Assert.Equal(0, s.unlock));
-        Press(t, "toggleUnlockAll");
         Assert.All(User.stages, s => Assert.Equal(1, s.unlock));
         Assert.True(Card(t, 5).numbText.gameObject.activeSelf);
+        Press(t, "toggleUnlockAll");
+        Assert.All(User.stages.Where(s => s.numb > 1), s => Assert.Equal(0, s.unlock));
 
         Press(t, "toggleContentTest", "cancelButton");
         Assert.False(t.game.useContentTest);
@@ -293,11 +305,16 @@ public class PlayerServicesTests
 
         var rhythm = RhythmHelper.instance;
         var view = GameUIManager.curStageView;
-        int particles = view.particleOnBeat.emitted, bursts = rhythm.particleSystem.emitted;
         var offBeat = new List<float>();
         int beats = 0;
         float scale = 1f;
         rhythm.OnRhythm.AddListener(() => { beats++; if (source.time % 0.5f > 0.25f) offBeat.Add(source.time); });
+        Press(t, "buttonSettings", "toggleBeatEffects");
+        t.Run(2f);
+        Assert.Equal((false, 0), (rhythm.onActionOnRhythm, beats));
+        Press(t, "toggleBeatEffects", "buttonCloseSettings");
+        beats = 0;
+        int particles = view.particleOnBeat.emitted, bursts = rhythm.particleSystem.emitted;
         for (int i = 0; i < 4 * 60; i++)
         {
             EngineLoop.Frame(1f / 60f);

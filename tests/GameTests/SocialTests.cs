@@ -63,10 +63,10 @@ public class SocialTests
     public void SignInTakesTheCloudWithMorePerfectsElseSavesTheLocalData(int cloud, int local, int merged)
     {
         var t = Start("Alice");
-        Press(t, "buttonGooglePlay");
-        Assert.Equal(LocalizationHelper.Key("UnableToLoadGame"), UIToast.instance.message.text);
         User.totalPerfect = cloud;
-        Press(t, "buttonCloudSave");
+        Press(t, "buttonGooglePlay");
+        Assert.Equal(cloud, Cloud(t).totalPerfect);
+        Assert.False(GooglePlayGamesHelper.isBusy);
         Press(t, "buttonGooglePlay");
         Assert.False(GooglePlayGamesHelper.IsAuthenticated());
 

@@ -343,7 +343,7 @@ namespace Evvezo.CrossPromotion
             int result = rand.Next(totalRateOut);
 
             int total = 0;
-            int curIndex = 0;
+            curIndex = 0;
             for (int i = 0; i < currentAdsItem.variants.Length; i++)
             {
                 total += (int)currentAdsItem.variants[i].roll_out;

@@ -31,7 +31,9 @@ public static class Program
             last = now;
             while (now >= waitUntil && commands.TryTake(out var command))
             {
-                float wait = scene.Command(command);
+                float wait = 0;
+                try { wait = scene.Command(command); }
+                catch (Exception e) { Console.WriteLine(e.Message); }
                 background = command.Trim() == "background" || background && command.Trim() != "foreground";
                 if (wait > 0) waitUntil = now + wait;
             }

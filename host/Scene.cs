@@ -145,8 +145,10 @@ public class Scene
             game.popupIAP.ScaleOnBeat();
         });
         var panelCR = Get<GameObject>(s.crossPromotion, "panelCR");
-        foreach (var part in new[] { "imageCross", "panel", "panelVideo", "panelSpecialUIFront", "panelSpecialUIBack", "panelSpecialUIInstall", "videoCross" })
+        foreach (var part in new[] { "imageCross", "panel", "panelVideo", "panelSpecialUIFront", "panelSpecialUIBack", "panelSpecialUIInstall" })
             (Get<UnityEngine.Object>(s.crossPromotion, part) is Component c ? c.transform : Get<GameObject>(s.crossPromotion, part).transform).SetParent(panelCR.transform);
+        // The video player stays active to load while the panel is hidden; only its picture is on the panel.
+        Get<VideoCrossPromotion>(s.crossPromotion, "videoCross").image.transform.SetParent(Get<RectTransform>(s.crossPromotion, "panelVideo"));
         Get<Image>(s.crossPromotion, "imageCross").gameObject.AddComponent<Button>();
         panelCR.SetActive(false);
         rhythm.toggleActionOnRhythm.isOn = true;
@@ -179,6 +181,7 @@ public class Scene
         NewToggle(settings, "toggleUnlockAll", t => g.UnlockAllTracks(t));
         NewToggle(settings, "toggleContentTest", t => g.ChangeToContentTest(t));
         Slider(g.latencySlider, "sliderLatency", "latency", 0f, 10f, 5f);
+        g.latencySlider.scale = 0.01f; // a step of the latency slider is 10 ms
         Slider(map.speedSlider, "sliderSpeed", "debugSpeed", 0.1f, 0.3f, 0.135f);
         Button(settings, "buttonFacebookLogin", () => FacebookHelper.instance.Login(ok => UILogView.Log("[Facebook] Login: " + ok)));
         Button(settings, "buttonFacebookShare", () => FacebookHelper.instance.Share(ok => UILogView.Log("[Facebook] Share: " + ok),
@@ -187,6 +190,7 @@ public class Scene
         Button(settings, "buttonFacebookLogout", () => FacebookHelper.instance.Logout());
         Button(g.popupAbout.transform, "buttonCloseAbout", () => g.popupAbout.Hide());
         Button(settings, "buttonCloseSettings", () => g.popupSettings.Hide());
+        Button(settings, "buttonCRTest", root.GetComponentInChildren<CRTest>(true).ShowAds);
         var editor = g.popupTrackEditor;
         Button(editor.transform, "buttonSaveTrack", () => g.StartCoroutine(FirebaseHelper.SetGameContent(editor.track, (status, message) => UILogView.Log(message))));
         Button(editor.transform, "buttonRemoveTrack", () => g.StartCoroutine(FirebaseHelper.RemoveGameContent(editor.track, (status, message) => UILogView.Log(message))));

@@ -207,6 +207,11 @@ public class Player
     MapRegenaration map { get { return MapRegenaration.instance; } }
 
     /// <summary>
+    /// The clock as the player hears the music: the latency setting, in seconds, behind it.
+    /// </summary>
+    float heardClock { get { return clock - GameUIManager.instance.latencySlider.GetValueScaled(); } }
+
+    /// <summary>
     /// Turns taps on or off. Turning them on also leaves any run, so the next tap starts one.
     /// </summary>
     public void EnableTouch(bool enable)
@@ -269,7 +274,7 @@ public class Player
         character.Jump();
 
         // A tap within the widest bonus range of the next turn takes it.
-        float range = Mathf.Abs(clock - map.turns[nextTurn]) / map.Gap(nextTurn);
+        float range = Mathf.Abs(heardClock - map.turns[nextTurn]) / map.Gap(nextTurn);
         if (range > MaxRange())
         {
             return;
@@ -281,6 +286,7 @@ public class Player
         {
             perfectCount++;
             perfectStreak++;
+            GameUIManager.UserData.totalPerfect++;
             maxPerfectRanksInGame = Mathf.Max(maxPerfectRanksInGame, Mathf.Min(perfectStreak / perfectRow, maxPerfectRank));
             ShowPerfect(LocalizationHelper.Key("perfect") + (perfectStreak > 1 ? " x" + perfectStreak : string.Empty));
         }
@@ -345,7 +351,7 @@ public class Player
         runTime += deltaTime;
 
         // The next turn passed with no tap in time.
-        if (clock > map.turns[nextTurn] + MaxRange() * map.Gap(nextTurn))
+        if (heardClock > map.turns[nextTurn] + MaxRange() * map.Gap(nextTurn))
         {
             EndRun(false);
             return;

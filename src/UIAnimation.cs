@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using DG.Tweening;
 
@@ -88,6 +89,14 @@ public class UIAnimation : MonoBehaviour
         if (kind == Kind.Popup)
         {
             UIManager.screenPopupName = name;
+            // The popup shown last comes first, so the back key closes the top one.
+            var below = UIManager.listPopup.Where(x => x.Value != this).ToList();
+            UIManager.listPopup.Clear();
+            UIManager.listPopup[name] = this;
+            foreach (var popup in below)
+            {
+                UIManager.listPopup[popup.Key] = popup.Value;
+            }
         }
         else if (kind == Kind.Navigation)
         {

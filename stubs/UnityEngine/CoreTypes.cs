@@ -40,7 +40,9 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
-        public static float realtimeSinceStartup { get; private set; }
+        // Real time, running on while the app is in the background or frames stall, as in Unity.
+        static readonly System.Diagnostics.Stopwatch sinceStartup = System.Diagnostics.Stopwatch.StartNew();
+        public static float realtimeSinceStartup { get { return (float)sinceStartup.Elapsed.TotalSeconds; } }
         public static float timeScale = 1f;
         public static int frameCount { get; private set; }
 
@@ -49,13 +51,13 @@ namespace UnityEngine
             unscaledDeltaTime = dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
-            realtimeSinceStartup += dt;
             frameCount++;
         }
 
         internal static void Reset()
         {
-            deltaTime = unscaledDeltaTime = time = realtimeSinceStartup = 0f;
+            deltaTime = unscaledDeltaTime = time = 0f;
+            sinceStartup.Restart();
             timeScale = 1f;
             frameCount = 0;
         }

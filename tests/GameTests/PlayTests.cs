@@ -38,7 +38,7 @@ static class Play
         while (p.isStart && p.nextTurn < upTo)
         {
             float turn = map.turns[p.nextTurn];
-            t.RunUntil(() => p.clock >= turn + late);
+            t.RunUntil(() => p.clock >= turn + late + t.game.latencySlider.GetValueScaled());
             Tap(t);
         }
     }
@@ -80,7 +80,7 @@ public class PlayTests
         Assert.Equal("Perfect!", over.note.text);
         Assert.Equal(15, GameUIManager.UserData.currentLife);
         var saved = (UserData)StorageHelper.LoadData<UserData>("UserData");
-        Assert.Equal(3, saved.stages.First(x => x.id == stage.id).rank);
+        Assert.Equal((3, 72L), (saved.stages.First(x => x.id == stage.id).rank, saved.totalPerfect));
     }
 
     [Fact]
@@ -97,6 +97,18 @@ public class PlayTests
         Assert.Equal((10, true), (p.nextTurn, p.isStart));
         t.RunUntil(() => !p.isStart);
         Assert.Equal((20, 6), (GameUIManager.curStage.bestScore, GameUIManager.curStage.perfect));
+    }
+
+    [Fact]
+    public void TapsAreJudgedOnTheMusicAsHeardAfterTheLatency()
+    {
+        var t = Play.Open();
+        var p = t.scene.map.player;
+        GameUIManager.GameConfig.pointBonus = new[] { new PointBonus(), new PointBonus { score = 3, range = 0.1f } };
+        t.game.latencySlider.SetValue(10f);
+        Play.PlayTo(t, 1);
+        Play.PlayTo(t, 6);
+        Assert.Equal(5, p.perfectStreak);
     }
 
     [Theory]

@@ -130,6 +130,10 @@ public class SocialTests
         Assert.Equal(opens, t.game.popupTrackEditor.GetComponent<UIAnimation>().state == UIAnimation.State.IsShow);
         if (opens) Assert.Contains("name: The Dubsteps", t.game.popupTrackEditor.fieldsText.text);
         else Assert.Equal("You're NOT admin...", UIToast.instance.message.text);
+        // The back key closes the popup on top first.
+        t.scene.Command("back");
+        t.Run(1);
+        Assert.Equal((UIAnimation.State.IsHide, opens), (t.game.popupTrackEditor.GetComponent<UIAnimation>().state, t.game.popupSettings.state == UIAnimation.State.IsShow));
     }
 
     [Fact]

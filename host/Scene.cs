@@ -274,9 +274,10 @@ public class Scene
 
     public void Press(string name)
     {
+        // As in Unity, an element that is not interactable takes no click.
         var toggle = root.GetComponentsInChildren<Toggle>().FirstOrDefault(x => x.name == name);
-        if (toggle != null) toggle.isOn = !toggle.isOn;
-        else Find<Button>(name).onClick.Invoke();
+        if (toggle != null) { if (toggle.interactable) toggle.isOn = !toggle.isOn; }
+        else if (Find<Button>(name) is var button && button.interactable) button.onClick.Invoke();
     }
 
     /// <summary>What the screen shows: the texts of the active objects, then the buttons and toggles that can be pressed.</summary>

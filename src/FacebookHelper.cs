@@ -56,11 +56,15 @@ public class FacebookHelper : MonoBehaviour
 
 	public void Init(Action<bool> onInitDone)
 	{
-		// If the SDK is already initialised, the callback is stored but not invoked here.
+		// If the SDK is already initialised, the callback is answered at once.
 		actionOnInitDone = onInitDone;
 		if (!FB.IsInitialized)
 		{
 			FB.Init(OnInitComplete, OnHideUnity);
+		}
+		else
+		{
+			OnInitComplete();
 		}
 	}
 
@@ -318,12 +322,15 @@ public class FacebookHelper : MonoBehaviour
 
 	public void Logout()
 	{
-		// Does nothing unless initialised and logged in. accessToken, userData and isAdmin are
-		// left as they were.
+		// Logs out of the SDK only when initialised and logged in. accessToken, userData and
+		// isAdmin are cleared either way.
 		if (FB.IsInitialized && FB.IsLoggedIn)
 		{
 			FB.LogOut();
 		}
+		accessToken = null;
+		userData = null;
+		isAdmin = false;
 	}
 
 	public bool ValidateAdmin(UserData userData)

@@ -157,9 +157,10 @@ public class FirebaseHelper : MonoBehaviour
                     .GetReference(instance.gameConfig)
                     .GetValueAsync().ContinueWith(task =>
             {
-                // IsCompleted is true for faulted and cancelled tasks too, so this branch takes
-                // them all and task.Result then throws into the catch, reporting IsFaulted.
-                if (task.IsCompleted)
+                // A task that ends after the time-out below is not reported again.
+                if (!isProcess)
+                    return;
+                if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled)
                 {
                     try
                     {
@@ -197,10 +198,11 @@ public class FirebaseHelper : MonoBehaviour
                 yield return null;
             }
 
-            // On timeout result is called with TimeOut, and if the task finishes later result is
-            // called a second time.
+            // On timeout result is called with TimeOut, and a task that finishes later is not
+            // reported.
             if (isProcess)
             {
+                isProcess = false;
                 result.Invoke(null, FirebaseStatus.TimeOut);
                 UILogView.LogError("[GetGameConfig] TimeOut " + elapsedTime.ToString("0.0"));
             }
@@ -217,6 +219,8 @@ public class FirebaseHelper : MonoBehaviour
                     .GetReference(path)
                     .GetValueAsync().ContinueWith(task =>
             {
+                if (!isProcess)
+                    return;
                 List<Track> listAsync = new List<Track>();
                 // An empty node is handled as the cancel case below and reports IsCanceled, not an
                 // empty list.
@@ -264,6 +268,7 @@ public class FirebaseHelper : MonoBehaviour
 
             if (isProcess)
             {
+                isProcess = false;
                 result.Invoke(null, FirebaseStatus.TimeOut);
                 UILogView.LogError("[GetGameContent] TimeOut " + elapsedTime.ToString("0.0"));
             }
@@ -285,6 +290,8 @@ public class FirebaseHelper : MonoBehaviour
                    .GetReference(instance.gameContent)
                    .Child(track.id.ToString()).SetRawJsonValueAsync(trackJson).ContinueWith(task =>
             {
+                if (!isProcess)
+                    return;
                 if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled)
                 {
                     try
@@ -319,6 +326,7 @@ public class FirebaseHelper : MonoBehaviour
 
             if (isProcess)
             {
+                isProcess = false;
                 result.Invoke(FirebaseStatus.TimeOut, "Set game content time out");
                 UILogView.LogError("[SetGameContent] TimeOut " + elapsedTime.ToString("0.0"));
             }
@@ -334,6 +342,8 @@ public class FirebaseHelper : MonoBehaviour
                     .GetReference(instance.gameContent)
                     .Child(track.id.ToString()).SetRawJsonValueAsync(null).ContinueWith(task =>
             {
+                if (!isProcess)
+                    return;
                 if (task.IsCompleted && !task.IsFaulted && !task.IsCanceled)
                 {
                     try
@@ -353,9 +363,7 @@ public class FirebaseHelper : MonoBehaviour
                 }
                 else
                 {
-                    // A cancelled removal reports IsFaulted, unlike SetGameContent, which reports
-                    // IsCanceled.
-                    result.Invoke(FirebaseStatus.IsFaulted, "Remove game content canceled");
+                    result.Invoke(FirebaseStatus.IsCanceled, "Remove game content canceled");
                     UILogView.LogError("[RemoveGameContent] IsCanceled");
                 }
                 isProcess = false;
@@ -370,6 +378,7 @@ public class FirebaseHelper : MonoBehaviour
 
             if (isProcess)
             {
+                isProcess = false;
                 result.Invoke(FirebaseStatus.TimeOut, "Remove game content time out");
                 UILogView.LogError("[RemoveGameContent] TimeOut " + elapsedTime.ToString("0.0"));
             }
@@ -456,10 +465,11 @@ public class FirebaseHelper : MonoBehaviour
 
             if (e.Message.Data.ContainsKey("infinityLife"))
             {
-                // TryParse sets the out value to 0 when the text is not an int, so the preset 1
-                // gives no default; "abc" yields 0 hours.
+                // Text that is not an int keeps the preset 1 hour.
                 FirebaseHelper.infinityLifeGift = 1;
-                int.TryParse(e.Message.Data["infinityLife"], out infinityLifeGift);
+                int gift;
+                if (int.TryParse(e.Message.Data["infinityLife"], out gift))
+                    infinityLifeGift = gift;
                 if (GameUIManager.UserData != null && LifeCountdownHelper.instance != null)
                 {
                     // Granted at once when the game is ready, then cleared; otherwise the value is

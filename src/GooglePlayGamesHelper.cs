@@ -105,8 +105,9 @@ public class GooglePlayGamesHelper : MonoBehaviour
                         catch ( Exception e ) { UILogView.LogError("[GPGHelper] Authenticate: " + e.Message); }
                     }
 
-                    // The toggle follows the platform's authenticated state, not the success flag.
-                    authenticatedToggle.isOn = Social.localUser.authenticated;
+                    // The toggle, when one is assigned, follows the platform's authenticated state,
+                    // not the success flag.
+                    if( authenticatedToggle != null ) { authenticatedToggle.isOn = Social.localUser.authenticated; }
                     UILogView.Log("[GPGHelper] Authenticate: " + success);
                     PlayerPrefs.SetInt("authenticated", success ? 1 : 0);
                     PlayerPrefs.Save();
@@ -116,7 +117,7 @@ public class GooglePlayGamesHelper : MonoBehaviour
                 });
             }
             else {
-                authenticatedToggle.isOn = Social.localUser.authenticated;
+                if( authenticatedToggle != null ) { authenticatedToggle.isOn = Social.localUser.authenticated; }
                 UILogView.Log("[GPGHelper] Authenticate: " + Social.localUser.authenticated);
                 PlayerPrefs.SetInt("authenticated", Social.localUser.authenticated ? 1 : 0);
                 PlayerPrefs.Save();
@@ -126,7 +127,7 @@ public class GooglePlayGamesHelper : MonoBehaviour
             }
         }
         catch( Exception e ) {
-            authenticatedToggle.isOn = Social.localUser.authenticated;
+            if( authenticatedToggle != null ) { authenticatedToggle.isOn = Social.localUser.authenticated; }
             UILogView.LogError("[GPGHelper] Authenticate: " + e.Message);
             PlayerPrefs.SetInt("authenticated", Social.localUser.authenticated ? 1 : 0);
             PlayerPrefs.Save();
@@ -141,7 +142,7 @@ public class GooglePlayGamesHelper : MonoBehaviour
         PlayGamesPlatform.Instance.SignOut();
         // The toggle and the stored flag are read after SignOut, so they record the state as it is
         // after signing out.
-        authenticatedToggle.isOn = Social.localUser.authenticated;
+        if( authenticatedToggle != null ) { authenticatedToggle.isOn = Social.localUser.authenticated; }
         UILogView.Log("[GPGHelper] SignOut!");
         PlayerPrefs.SetInt("authenticated", Social.localUser.authenticated ? 1 : 0);
         PlayerPrefs.Save();
@@ -297,14 +298,9 @@ public class GooglePlayGamesHelper : MonoBehaviour
             else if( requireSignIn ) {
                 SignIn((bool onDone) => {
                     if( onDone ) {
-                        // After an on-demand sign-in this path always calls IncrementAchievement,
-                        // without the lookup and unlocked check above.
-                        PlayGamesPlatform.Instance.IncrementAchievement(id, step, (bool success) => {
-                            UILogView.Log("[GPGHelper] AchievementIncrementing: " + success);
-                            if( actionOnDone != null ) {
-                                actionOnDone(success);
-                            }
-                        });
+                        // Signed in now, so the lookup and unlocked check above decide between
+                        // increment and unlock.
+                        AchievementIncrementing(actionOnDone, id, step);
                     }
                 });
             }
@@ -476,7 +472,7 @@ public class GooglePlayGamesHelper : MonoBehaviour
         metaData = builder.Build();
 
         ((PlayGamesPlatform)Social.Active).SavedGame.CommitUpdate(game, metaData, d, (SavedGameRequestStatus status, ISavedGameMetadata savedMeta) => {
-            UILogView.Log("[GPGHelper] OnSaveGameDone Read: " + status + "   " + savedMeta.LastModifiedTimestamp);
+            UILogView.Log("[GPGHelper] OnSaveGameDone Read: " + status + "   " + savedMeta?.LastModifiedTimestamp);
             actionOnDone((int)status);
         });
     }
@@ -508,10 +504,10 @@ public class GooglePlayGamesHelper : MonoBehaviour
     {
         UILogView.Log("[GPGHelper] OnLoadGameDone");
         ((PlayGamesPlatform)Social.Active).SavedGame.ReadBinaryData(game, (SavedGameRequestStatus status, byte[] savedData) => {
-            UILogView.Log("[GPGHelper] OnLoadGameDone Read: " + status + " Length: " + savedData.Length + " LastModified: " + game.LastModifiedTimestamp);
+            UILogView.Log("[GPGHelper] OnLoadGameDone Read: " + status + " Length: " + savedData?.Length + " LastModified: " + game.LastModifiedTimestamp);
             // A slot with no bytes, such as one never written, reports Success with a null object,
             // so callers must handle null on success.
-            if( status == SavedGameRequestStatus.Success  && savedData.Length > 0) {
+            if( status == SavedGameRequestStatus.Success  && savedData != null && savedData.Length > 0) {
 
                 string json = Encoding.ASCII.GetString(savedData);
                 actionOnDone((int)status, (T)ToObject<T>(json));

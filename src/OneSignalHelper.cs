@@ -75,13 +75,12 @@ public class OneSignalHelper : MonoBehaviour {
         var userId = subscriptionState.subscriptionStatus.userId;
         var pushToken = subscriptionState.subscriptionStatus.pushToken;
 
-        // The line labelled userId prints pushToken.
         UILogView.Log("[OneSignal] GetUserStage: " +
         "\nhasPrompted: " + hasPrompted +
         "\nstatus: " + status +
         "\nsubscribed: " + subscribed +
         "\nuserSubscriptionSetting: " + userSubscriptionSetting +
-        "\nuserId: " + pushToken);
+        "\nuserId: " + userId);
     }
 
     // Gets called when a notification is received.

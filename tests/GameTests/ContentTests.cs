@@ -149,6 +149,16 @@ public class ContentTests
         Run(FirebaseHelper.RemoveGameContent(song, result));
         Assert.Equal(FirebaseStatus.IsCompleted, status);
         Assert.Equal(new[] { "other" }, Node().Children<JProperty>().Select(x => x.Name));
+
+        // A write that ends after the time-out is reported once, as TimeOut.
+        int calls = 0;
+        FirebaseHelper.instance.timeOut = 0.5f;
+        lock (Firebase.Database.FirebaseDatabase.DefaultInstance)
+            Run(FirebaseHelper.SetGameContent(song, (s, m) => { calls++; result(s, m); }));
+        BootTests.Until(t, () => File.ReadAllText(file).Contains("\"song\""));
+        Thread.Sleep(200);
+        t.Run(0.5f);
+        Assert.Equal((FirebaseStatus.TimeOut, 1), (status, calls));
     }
 
     [Fact]

@@ -51,6 +51,12 @@ public class SocialTests
         Assert.False(GooglePlayGamesHelper.instance.authenticatedToggle.isOn);
         Assert.Equal(0, PlayerPrefs.GetInt("authenticated"));
         Assert.False(GooglePlayGamesHelper.isBusy);
+        // With no toggle assigned, a sign-in still answers and stores its flag.
+        GooglePlayGamesHelper.instance.authenticatedToggle = null;
+        bool? signedIn = null;
+        GooglePlayGamesHelper.instance.SignIn(ok => signedIn = ok);
+        t.Run(1);
+        Assert.Equal((player != null, player != null ? 1 : 0), (signedIn, PlayerPrefs.GetInt("authenticated")));
         if (player != null) return;
         Assert.Equal(LocalizationHelper.Key("UnableToLoadGame"), UIToast.instance.message.text);
         Press(t, "buttonLeaderboard");
@@ -141,9 +147,10 @@ public class SocialTests
     {
         var t = Start(null);
         HostSettings.facebookUser = "player@example.com";
+        GameUIManager.GameConfig.admin = new List<string> { "player@example.com" };
         foreach (var button in new[] { "buttonFacebookLogin", "buttonFacebookShare", "buttonFacebookInvite", "buttonFacebookLogout" })
             Press(t, button);
-        Assert.False(FB.IsLoggedIn);
+        Assert.False(FB.IsLoggedIn || FacebookHelper.instance.isAdmin || FacebookHelper.userData != null);
         HostSettings.facebookUser = null;
         Press(t, "buttonFacebookLogin");
         Assert.Equal(new[] { "[Facebook] Login: True", "[Facebook] Share: True", "[Facebook] Invite: True", "[Facebook] Login: False" },

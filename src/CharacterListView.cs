@@ -34,9 +34,9 @@ public class CharacterListView : MonoBehaviour
             else
             {
                 // Random.Range with ints excludes the upper bound, so this picks from 0 to
-                // chasUnlock - 2; with chasUnlock at -1 or 0 the range is empty and Unity returns
+                // chasUnlock - 1; with chasUnlock at -1 or 0 the range is empty and Unity returns
                 // the lower bound.
-                _charaterIndex = Random.Range(0, chasUnlock - 1);
+                _charaterIndex = Random.Range(0, chasUnlock);
             }
 
             // Clamping keeps a stored or random index inside playerList, so an index past the end

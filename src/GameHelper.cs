@@ -210,13 +210,10 @@ public class GameHelper : MonoBehaviour {
 			AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 			AndroidJavaObject chooser = null;
 
-			// The chooser is only built and started when subject is non-empty; with an empty
-			// subject the intent is prepared but no share sheet opens.
-			if (!string.IsNullOrEmpty(subject))
-			{
-				chooser = intentClass.CallStatic<AndroidJavaObject>("createChooser", intentObject, subject + " - " + shareText);
-				currentActivity.Call("startActivity", chooser);
-			}
+			// The chooser's title is the subject and the text, or the text alone when there is no
+			// subject.
+			chooser = intentClass.CallStatic<AndroidJavaObject>("createChooser", intentObject, string.IsNullOrEmpty(subject) ? shareText : subject + " - " + shareText);
+			currentActivity.Call("startActivity", chooser);
 		}
 		catch (System.Exception ex)
 		{

@@ -1921,18 +1921,16 @@ public class GameUIManager : MonoBehaviour
             GooglePlayGamesHelper.instance.LoadGameData<PlayerOnCloud>(((onLoadDone, onCloud) => {
                 if (onLoadDone == 1 && onCloud != null)
                 {
-                    // In GPGLoad the side with more unlocked stages wins. isBusy is cleared only
-                    // when the load succeeds, so after a failed load later saves and loads stay
-                    // blocked.
+                    // In GPGLoad the side with more unlocked stages wins.
                     int onCloudUnlock = onCloud.stages.Where(x => x.unlock == 1).Count();
                     int usDataunlock = UserData.stages.Where(x => x.unlock == 1).Count();
                     if (onCloudUnlock > usDataunlock)
                     {
                         UserData = ConvertToClient(onCloud);
                     }
-                    GooglePlayGamesHelper.isBusy = false;
-
                 }
+                // Cleared after a failed load too, so later saves and loads still run.
+                GooglePlayGamesHelper.isBusy = false;
 
             }));
         }
@@ -2015,6 +2013,7 @@ public class GameUIManager : MonoBehaviour
             email = user.email,
             name = user.email,
             removedAds = user.removedAds,
+            vip = user.vip,
             updateTime = user.updateTime,
             stages = user.stages,
 

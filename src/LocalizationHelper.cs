@@ -218,7 +218,7 @@ public class LocalizationHelper : MonoBehaviour
 
         if (instance.localizedText.ContainsKey(key))
         {
-            s = instance.localizedText[key.Trim()];
+            s = instance.localizedText[key];
         }
         else
         {

@@ -11,6 +11,7 @@ public class ToastPerfect : MonoBehaviour
     public Text message;
 
     public float timeAutoHide = 3f;
+    private float defaultAutoHide;
 
     public float timeToIn = .5f;
     public float timeToOut = .2f;
@@ -76,6 +77,7 @@ public class ToastPerfect : MonoBehaviour
     void Awake()
     {
         rectTransform = GetComponent<RectTransform>();
+        defaultAutoHide = timeAutoHide;
 		// Needs GameUIManager.instance, and a gamePlayCanvas with at least one child, to exist
 		// before Awake.
 		rootCanvasTransform = GameUIManager.instance.gamePlayCanvas.GetComponent<RectTransform>();
@@ -88,7 +90,7 @@ public class ToastPerfect : MonoBehaviour
         message.text = value;
 
         // An autoHide of 0 keeps the timeAutoHide value set on the component.
-        timeAutoHide = autoHide != 0 ? autoHide : timeAutoHide;
+        timeAutoHide = autoHide != 0 ? autoHide : defaultAutoHide;
         transform.SetParent(parent, false);
 
         ShowAnimation(hasPrevious);

@@ -188,6 +188,11 @@ public class PlayerServicesTests
         Assert.False(views[1].characterToggle.isOn);
         Assert.Contains(Analytics.events, e => e.name == "CharacterSelect" && (string)e.data["id"] == "star");
         Assert.Contains("[FirebaseAnalytics] CharacterSelect {id=star}", HostLog.lines);
+
+        // The random option can pick the last unlocked character too.
+        Press(t, "toggleCharacter_random");
+        Assert.Equal(-1, User.currentChar);
+        Assert.Contains(CharacterListView.chasUnlock - 1, Enumerable.Range(0, 100).Select(_ => CharacterListView.charaterIndex));
     }
 
     [Fact]

@@ -45,6 +45,9 @@ public class SocialTests
         var t = Start(player, d => File.WriteAllText(Path.Combine(d, "PlayerPrefs.json"), "{\"authenticated\":1}"));
         Assert.Equal(player != null, GooglePlayGamesHelper.IsAuthenticated());
         Assert.Equal(player != null, GooglePlayGamesHelper.instance.authenticatedToggle.isOn);
+        // A load from a slot never written frees later saves and loads.
+        Press(t, "buttonCloudLoad");
+        Assert.False(GooglePlayGamesHelper.isBusy);
 
         Press(t, "buttonGooglePlay");
         Assert.False(GooglePlayGamesHelper.IsAuthenticated());
@@ -70,8 +73,9 @@ public class SocialTests
     {
         var t = Start("Alice");
         User.totalPerfect = cloud;
+        User.vip = true;
         Press(t, "buttonGooglePlay");
-        Assert.Equal(cloud, Cloud(t).totalPerfect);
+        Assert.Equal((cloud, true), (Cloud(t).totalPerfect, Cloud(t).vip));
         Assert.False(GooglePlayGamesHelper.isBusy);
         Press(t, "buttonGooglePlay");
         Assert.False(GooglePlayGamesHelper.IsAuthenticated());

@@ -72,7 +72,7 @@ public class AssetBundlesHelper : MonoBehaviour
 			{
 				using(WWW www = new WWW(bundleURL))
 				{
-					while (!www.isDone || www.progress < 1)
+					while (!www.isDone || (www.progress < 1 && string.IsNullOrEmpty(www.error)))
 					{
 						// Progress that has not changed adds to the stall time; any change resets
 						// it to zero.
@@ -171,7 +171,7 @@ public class AssetBundlesHelper : MonoBehaviour
 		{
 			UILogView.Log("[DoLoadContent] " + urlSubstring + "\nFileName: " + fileName + "\nFileType" + typeof(T).ToString());
 			realPath = "file://" + path;
-			WWW localWWW = new WWW(realPath);
+			using WWW localWWW = new WWW(realPath);
 			while (!localWWW.isDone)
 			{
 				yield return null;
@@ -357,9 +357,9 @@ public class AssetBundlesHelper : MonoBehaviour
 				AssetBundle bundle = www.assetBundle;
 				//Check asset exists
 				var names = bundle.GetAllAssetNames();
-				// This is a case-sensitive substring test on the names the bundle reports, so any
-				// name that contains assetName passes.
-				if (names.Any(x => x.Contains(assetName)))
+				// The bundle reports its names in lower case, so this is a substring test on the
+				// lower-cased assetName: any name that contains it passes.
+				if (names.Any(x => x.Contains(assetName.ToLower())))
 				{
 					var request = bundle.LoadAssetAsync<T>(assetName);
 					while (!request.isDone) { yield return null; }

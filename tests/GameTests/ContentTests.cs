@@ -195,7 +195,7 @@ public class ContentTests
         ab.Delete("a.mid");
         Assert.False(ab.IsCached("a.mid") || ab.IsCached("b.mid"));
 
-        var level = Call(cb => ab.GetAsset<TextAsset>(url + "bundle", 1, "level1", cb));
+        var level = Call(cb => ab.GetAsset<TextAsset>(url + "bundle", 1, "Levels/Level1", cb));
         Assert.Equal(("road", done), (((TextAsset)level.asset).text, level.status));
         Assert.True(ab.IsCached(url + "bundle", 1) && !ab.IsCached(url + "bundle", 2));
         Assert.Equal((int)AssetBundleStatus.AssetNotFound, Call(cb => ab.GetAsset<TextAsset>(url + "bundle", 1, "level2", cb)).status);

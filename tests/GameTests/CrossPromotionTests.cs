@@ -17,14 +17,14 @@ public class CrossPromotionTests
     const string OtherLink = "market://details?id=com.other.puzzle";
     static readonly byte[] Image = { 0x89, (byte)'P', (byte)'N', (byte)'G', 7, 7 };
 
-    static void Write(string data, string server = "http://127.0.0.1:9/", string appLink = OtherLink, string market = "", bool autoClose = false)
+    static void Write(string data, string server = "http://127.0.0.1:9/", string appLink = OtherLink, string market = "", bool autoClose = false, int capsHours = 0)
     {
         File.WriteAllBytes(Path.Combine(data, "promo.png"), Image);
         object Variant(int rollOut, string link) => new { roll_out = rollOut, image_link = "file://" + Path.Combine(data, "promo.png"), video_link = "", app_link = link, market_link = market };
         object Item(string id, string link) => new { bundle_id = id, app_name = id, variants = new[] { Variant(0, link), Variant(100, link) } };
         File.WriteAllText(Path.Combine(data, "cross-promotion.json"), JsonConvert.SerializeObject(new
         {
-            index_update = 3, roll_out = 50, type = "loop", caps_type = "none", caps = 0, loading_type = 0, time_wait_ads = 30, time_wait_video = 5,
+            index_update = 3, roll_out = 50, type = "loop", caps_type = capsHours > 0 ? "hours" : "none", caps = capsHours, loading_type = 0, time_wait_ads = 30, time_wait_video = 5,
             screen_ratio = 0.75, video_screen_ratio = 1, loop_video = false, is_auto_close = autoClose, server_link = server,
             cross_items = new[] { Item(HostSettings.identifier, "market://details?id=" + HostSettings.identifier), Item("com.other.puzzle", appLink) }
         }));
@@ -57,10 +57,13 @@ public class CrossPromotionTests
         else Assert.False(Shown(t));
     }
 
-    [Fact]
-    public void BootShowsTheOtherAppFromItsCachedImageAndBackClosesIt()
+    // With a cap of an hour, the promotion shown at boot is not shown again.
+    [Theory]
+    [InlineData(0)]
+    [InlineData(1)]
+    public void BootShowsTheOtherAppFromItsCachedImageAndBackClosesIt(int capsHours)
     {
-        var t = Boot(d => Write(d));
+        var t = Boot(d => Write(d, capsHours: capsHours));
         Until(t, () => Shown(t));
         Assert.True(GameUIManager.isShowingPromotionCross);
         Assert.Contains(Analytics.events, e => e.name == "CRInhouse_Impression" && (string)e.data["link"] == OtherLink && (string)e.data["index_update"] == "1");
@@ -72,6 +75,13 @@ public class CrossPromotionTests
         Assert.Equal(1, PlayerPrefs.GetInt("Ama_CR_Index"));
 
         t.scene.root.GetComponentInChildren<CRTest>().ShowAds();
+        if (capsHours > 0)
+        {
+            Until(t, () => HostLog.lines.Any(l => l.StartsWith("InHouse-CrossPromotion:In Time Caps:")));
+            t.Run(1);
+            Assert.False(Shown(t));
+            return;
+        }
         Until(t, () => Shown(t));
         Assert.Contains("[Warning] ShowAds->Call In house Ads automaticaly", HostLog.lines);
         Assert.Contains("InHouse-CrossPromotion:Use Cache Image CR", HostLog.lines);

@@ -91,6 +91,12 @@ namespace Evvezo.CrossPromotion
                     //Processing Report install
                     ReportInitialize();
                 }
+
+                //Config loaded before the id: pick the room now
+                if (inHouseAdsData != null && crAds == CRAds.None)
+                {
+                    ProcessInHouseConfig();
+                }
             });
             OnServerInitialized();
         }
@@ -240,9 +246,10 @@ namespace Evvezo.CrossPromotion
 
                 if (inHouseAdsData.caps_type.ToLower().Equals("hours"))
                 {
-                    float lastCap = PlayerPrefs.GetFloat(PREF_AMA_CAPS_CACHE, 0);
+                    long lastCap;
+                    long.TryParse(PlayerPrefs.GetString(PREF_AMA_CAPS_CACHE, "0"), out lastCap);
                     long dateTimeNow = DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
-                    if (dateTimeNow - lastCap < inHouseAdsData.caps)
+                    if (dateTimeNow - lastCap < inHouseAdsData.caps * 3600L)
                     {
                         ShowLog("In Time Caps:" + (dateTimeNow - lastCap));
                         isInitial = false;
@@ -559,7 +566,6 @@ namespace Evvezo.CrossPromotion
             catch (Exception e)
             {
                 ex = e;
-                yield break;
             }
             
             if (isThread)
@@ -573,7 +579,7 @@ namespace Evvezo.CrossPromotion
 
             if (callback != null)
             {
-                callback(true);
+                callback(ex == null);
             }
 
             if (isThread)
@@ -679,7 +685,7 @@ namespace Evvezo.CrossPromotion
 
                     long dateTimeNow = DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
                     ShowLog(dateTimeNow + ":" + dateTimeNow);
-                    var prevTime = PlayerPrefs.GetFloat(PREF_AMA_CAPS_CACHE, dateTimeNow);
+                    PlayerPrefs.SetString(PREF_AMA_CAPS_CACHE, dateTimeNow.ToString());
                 }
             }
         }
@@ -723,7 +729,7 @@ namespace Evvezo.CrossPromotion
 
             if (onLogEvent != null)
             {
-                onLogEvent("CRInHouseCloseTime", "Time", (Time.realtimeSinceStartup - timePause).ToString());
+                onLogEvent("CRInHouseCloseTime", "Time", (Time.realtimeSinceStartup - timeBeginShowPopup).ToString());
             }
         }
 

@@ -22,9 +22,9 @@ public static class Extensions
             return obj.GetComponent<T>();
         }
 
-        var temp = Object.Instantiate(prefab);
-        spawned[temp.gameObject] = prefab.gameObject;
-        return temp;
+        var clone = Object.Instantiate(prefab);
+        spawned[clone.gameObject] = prefab.gameObject;
+        return clone;
     }
 
     /// <summary>

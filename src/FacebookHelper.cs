@@ -240,9 +240,9 @@ public class FacebookHelper : MonoBehaviour
 			if (result != null && string.IsNullOrEmpty(result.Error))
 			{
 				UILogView.Log("[Facebook] OnShareDone: Done: " + result.RawResult, false);
-				resultData resultString = JsonUtility.FromJson<resultData>(result.RawResult);
+				resultData parsedResult = JsonUtility.FromJson<resultData>(result.RawResult);
 				// Success unless the raw JSON has cancelled true; a missing field reads as false.
-				if (resultString != null && !resultString.cancelled)
+				if (parsedResult != null && !parsedResult.cancelled)
 				{
 					if (actionOnShareDone != null)
 					{
@@ -287,8 +287,8 @@ public class FacebookHelper : MonoBehaviour
 			if (result != null && string.IsNullOrEmpty(result.Error))
 			{
 				UILogView.Log("[Facebook] OnInviteDone: Done: " + result.RawResult, false);
-				resultData resultString = JsonUtility.FromJson<resultData>(result.RawResult);
-				if (resultString != null && !resultString.cancelled)
+				resultData parsedResult = JsonUtility.FromJson<resultData>(result.RawResult);
+				if (parsedResult != null && !parsedResult.cancelled)
 				{
 					if (actionOnInviteDone != null)
 					{

@@ -16,7 +16,7 @@ public class GameHelper : MonoBehaviour {
 	public static bool unityInit = false;
 	public static bool ironSourceInit = false;
 	public int buildVersion = 1701010000;
-	public static string uinityAdGameId = string.Empty;
+	public static string unityAdGameId = string.Empty;
 	public static string ironSourceAppKey = string.Empty;
 	[Header("Android")]
 	public string unityAdGameIdAndroid = "YOUR_UNITY_ADS_GAME_ID_ANDROID";
@@ -53,7 +53,7 @@ public class GameHelper : MonoBehaviour {
 		urlRate = string.Format (androidRatingURI, androidAppId);
 
 
-		uinityAdGameId = unityAdGameIdAndroid;
+		unityAdGameId = unityAdGameIdAndroid;
 		ironSourceAppKey = ironSourceAppKeyAndroid;
 
 	}

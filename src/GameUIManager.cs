@@ -810,28 +810,28 @@ public class GameUIManager : MonoBehaviour
     /// </summary>
     static void UpdateTrackList()
     {
-        var temps = UserData.tracks.Where(x => string.IsNullOrEmpty(x.id) && x.index > 0).ToList();
+        var trailingPlaceholders = UserData.tracks.Where(x => string.IsNullOrEmpty(x.id) && x.index > 0).ToList();
         // ToList never returns null, so these checks always pass; the copy is needed so items can
         // be removed while iterating.
-        if (temps != null)
+        if (trailingPlaceholders != null)
         {
-            foreach (var item in temps)
+            foreach (var item in trailingPlaceholders)
             {
                 UserData.tracks.Remove(item);
             }
         }
 
-        var temps1 = UserData.tracks.Where(x => string.IsNullOrEmpty(x.id) && x.index < 0).ToList();
-        if (temps1 != null)
+        var leadingPlaceholders = UserData.tracks.Where(x => string.IsNullOrEmpty(x.id) && x.index < 0).ToList();
+        if (leadingPlaceholders != null)
         {
-            foreach (var item in temps1)
+            foreach (var item in leadingPlaceholders)
             {
                 UserData.tracks.Remove(item);
             }
         }
 
-        var temps2 = UserData.tracks.Where(x => !string.IsNullOrEmpty(x.id)).ToList();
-        foreach (var item in temps2)
+        var realTracks = UserData.tracks.Where(x => !string.IsNullOrEmpty(x.id)).ToList();
+        foreach (var item in realTracks)
         {
             if (!string.IsNullOrEmpty(item.urlMidi))
             {
@@ -940,7 +940,7 @@ public class GameUIManager : MonoBehaviour
     {
         if (result != null && status == FirebaseStatus.IsCompleted)
         {
-            var tempDataLocal = defaultTrackList;
+            var defaultTracks = defaultTrackList;
             foreach (var track in result.OrderBy(x => x.index))
             {
                 if (track.speed == 0) track.speed = 1.35f;
@@ -982,7 +982,7 @@ public class GameUIManager : MonoBehaviour
 
                             // A published track without an audio url falls back to the urls and
                             // names of the built-in default with the same id.
-                            var checkLocalData = tempDataLocal.FirstOrDefault(x => x.id == checkOff.id);
+                            var checkLocalData = defaultTracks.FirstOrDefault(x => x.id == checkOff.id);
                             if (checkLocalData != null) {
                                 checkOff.urlAudio = checkLocalData.urlAudio;
                                 checkOff.urlMidi = checkLocalData.urlMidi;
@@ -1015,10 +1015,10 @@ public class GameUIManager : MonoBehaviour
                 }
             }
 
-            var temps = UserData.tracks.Where(x => !result.Any(xx => xx.id == x.id)).ToList();
-            if (temps != null)
+            var absentTracks = UserData.tracks.Where(x => !result.Any(xx => xx.id == x.id)).ToList();
+            if (absentTracks != null)
             {
-                foreach (var item in temps)
+                foreach (var item in absentTracks)
                 {
                     UserData.tracks.Remove(item);
                 }
@@ -1137,25 +1137,25 @@ public class GameUIManager : MonoBehaviour
 
     /// <summary>
     /// Maps download progress onto the window from startProcess to endProcess, e.g. start 0.2, end
-    /// 0.8 and progress 0.5 give 0.5 on the bar. At rank 1 or more the view is left as it was.
+    /// 0.8 and progress 0.5 give 0.5 on the bar. At 1 or more the view is left as it was.
     /// </summary>
     public void OnAssetDownloadProgress(string title, float process, float startProcess = 0, float endProcess = 1)
     {
-        float rank = startProcess + (process * (endProcess - startProcess));
-        if (rank < 1)
+        float progress = startProcess + (process * (endProcess - startProcess));
+        if (progress < 1)
         {
-            float cal = 100 * rank;
-            if (cal > 1)
+            float percent = 100 * progress;
+            if (percent > 1)
             {
-                textStatus.text = title + " " + cal.ToString("F0") + "%";
+                textStatus.text = title + " " + percent.ToString("F0") + "%";
             }
             else
             {
                 textStatus.text = LocalizationHelper.Key("Processing") + " " + LocalizationHelper.Key("pleaseWait");
             }
 
-            textLoad.text = cal.ToString("F0");
-            imageLoad.fillAmount = rank;
+            textLoad.text = percent.ToString("F0");
+            imageLoad.fillAmount = progress;
         }
     }
 
@@ -1428,27 +1428,27 @@ public class GameUIManager : MonoBehaviour
         touchPanel.SetActive(false);
         UIToast.instance.Hide();
 
-        string stringError_1 = string.Empty;
-        string stringError_2 = string.Empty;
+        string errorTitle = string.Empty;
+        string errorDetail = string.Empty;
 
         if (status == ((int)AssetBundleStatus.CheckNull))
         {
-            stringError_1 = LocalizationHelper.Key("PleaseConnectToTheInternet");
-            stringError_2 = LocalizationHelper.Key("ToDownloadNecessaryFiles");
+            errorTitle = LocalizationHelper.Key("PleaseConnectToTheInternet");
+            errorDetail = LocalizationHelper.Key("ToDownloadNecessaryFiles");
         }
         else if (status == ((int)AssetBundleStatus.CheckVersionError) || status == ((int)AssetBundleStatus.AssetNull))
         {
-            stringError_1 = LocalizationHelper.Key("ConnetionWasLost");
-            stringError_2 = LocalizationHelper.Key("NoInternetNotice");
+            errorTitle = LocalizationHelper.Key("ConnetionWasLost");
+            errorDetail = LocalizationHelper.Key("NoInternetNotice");
         }
         else
         {
-            stringError_1 = LocalizationHelper.Key("UnableToLoadGame");
-            stringError_2 = LocalizationHelper.Key("PleaseSendUsThisErrorReportToHelpFix") + " #" + status;
+            errorTitle = LocalizationHelper.Key("UnableToLoadGame");
+            errorDetail = LocalizationHelper.Key("PleaseSendUsThisErrorReportToHelpFix") + " #" + status;
         }
 
         textStatus.text = string.Empty;
-        UIToast.instance.ShowError(stringError_1 + "\n" + stringError_2);
+        UIToast.instance.ShowError(errorTitle + "\n" + errorDetail);
     }
 
     void RollBackLoadStage(Action actionOnDone)
@@ -1923,8 +1923,8 @@ public class GameUIManager : MonoBehaviour
                 {
                     // In GPGLoad the side with more unlocked stages wins.
                     int onCloudUnlock = onCloud.stages.Where(x => x.unlock == 1).Count();
-                    int usDataunlock = UserData.stages.Where(x => x.unlock == 1).Count();
-                    if (onCloudUnlock > usDataunlock)
+                    int userDataUnlock = UserData.stages.Where(x => x.unlock == 1).Count();
+                    if (onCloudUnlock > userDataUnlock)
                     {
                         UserData = ConvertToClient(onCloud);
                     }

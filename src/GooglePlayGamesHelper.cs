@@ -271,15 +271,15 @@ public class GooglePlayGamesHelper : MonoBehaviour
         try
         {
             if( Social.localUser.authenticated ) {
-                Achievement achie = PlayGamesPlatform.Instance.GetAchievement(id);
+                Achievement achievement = PlayGamesPlatform.Instance.GetAchievement(id);
                 // Unknown or already unlocked achievements are skipped, and actionOnDone is not
                 // called for them.
-                if( achie != null && !achie.IsUnlocked ) {
+                if( achievement != null && !achievement.IsUnlocked ) {
                     // Only incremental achievements use step; others are unlocked outright and
                     // step is ignored.
-                    if( achie.IsIncremental ) {
+                    if( achievement.IsIncremental ) {
                         PlayGamesPlatform.Instance.IncrementAchievement(id, step, (bool success) => {
-                            UILogView.Log("[GPGHelper] AchievementIncrementing: " + achie.Name + " " + success);
+                            UILogView.Log("[GPGHelper] AchievementIncrementing: " + achievement.Name + " " + success);
                             if( actionOnDone != null ) {
                                 actionOnDone(success);
                             }
@@ -287,7 +287,7 @@ public class GooglePlayGamesHelper : MonoBehaviour
                     }
                     else {
                         PlayGamesPlatform.Instance.UnlockAchievement(id, (bool success) => {
-                            UILogView.Log("[GPGHelper] AchievementIncrementing: " + achie.Name + " " + success);
+                            UILogView.Log("[GPGHelper] AchievementIncrementing: " + achievement.Name + " " + success);
                             if( actionOnDone != null ) {
                                 actionOnDone(success);
                             }
@@ -483,8 +483,8 @@ public class GooglePlayGamesHelper : MonoBehaviour
     /// </summary>
     public void DeleteGameData(Action<int> actionOnDone) {
         ISavedGameClient saveClient = PlayGamesPlatform.Instance.SavedGame;
-        saveClient.OpenWithAutomaticConflictResolution(saveName, DataSource.ReadCacheOrNetwork, ConflictResolutionStrategy.UseLongestPlaytime, (SavedGameRequestStatus s, ISavedGameMetadata g) => {
-            DeleteSavedGame(actionOnDone, s, g);
+        saveClient.OpenWithAutomaticConflictResolution(saveName, DataSource.ReadCacheOrNetwork, ConflictResolutionStrategy.UseLongestPlaytime, (SavedGameRequestStatus status, ISavedGameMetadata game) => {
+            DeleteSavedGame(actionOnDone, status, game);
         });
     }
 

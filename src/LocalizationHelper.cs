@@ -161,12 +161,12 @@ public class LocalizationHelper : MonoBehaviour
 
         if (languagesToggle != null && languagesToggle.Any())
         {
-            var leastLocalize = languagesToggle.FirstOrDefault(x => x.isOn);
-            if (leastLocalize != null)
+            var selectedToggle = languagesToggle.FirstOrDefault(x => x.isOn);
+            if (selectedToggle != null)
             {
-                if (leastLocalize.name != localize)
+                if (selectedToggle.name != localize)
                 {
-                    SetLocalized(leastLocalize.name, status =>
+                    SetLocalized(selectedToggle.name, status =>
                     {
                         isLoaded = status;
                         if (StageListView.instance != null)

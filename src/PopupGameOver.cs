@@ -40,7 +40,7 @@ public class PopupGameOver : MonoBehaviour
     public int rebornCount = 0;
     public float totalPlayTime = 0;
     private int dieCountToShowAds = 0;
-    private int rebonrCountToShowAds = 0;
+    private int rebornCountToShowAds = 0;
     public AdIronSourceInterstitialHelper adSkip;
 
     private bool isClickReborn = false;
@@ -65,7 +65,7 @@ public class PopupGameOver : MonoBehaviour
         {
             currentRank = rank;
             adSkip.Load();
-            UILogView.Log("[GameOver] " + GameUIManager.curTrack.name + " dieCount: " + dieCount + " / " + dieCountToShowAds + " rebornCount: " + rebornCount + " / " + rebonrCountToShowAds +
+            UILogView.Log("[GameOver] " + GameUIManager.curTrack.name + " dieCount: " + dieCount + " / " + dieCountToShowAds + " rebornCount: " + rebornCount + " / " + rebornCountToShowAds +
             "\ntotalPlay: " + GameUIManager.curStage.totalPlay + " totalTime: " + totalPlayTime + "/" + GameUIManager.curStage.totalTime);
             
             //Button
@@ -93,7 +93,7 @@ public class PopupGameOver : MonoBehaviour
             }
 
             dieCountToShowAds = GameUIManager.GetMaxDieCountToShowAds();
-            rebonrCountToShowAds = GameUIManager.GetMaxRebornCountToShowAds();
+            rebornCountToShowAds = GameUIManager.GetMaxRebornCountToShowAds();
 
             // Reaching the unlock rank sets newTrackUnlock to the next stage index, which later
             // shows the Next button.

@@ -67,9 +67,9 @@ public class ToastPerfect : MonoBehaviour
 
         if (isChanging == false)
         {
-            var temp = prefab.Spawn();
-            temp.Show(value, autoHide, hasBlank);
-            allToast.Add(temp);
+            var toast = prefab.Spawn();
+            toast.Show(value, autoHide, hasBlank);
+            allToast.Add(toast);
         }
     }
 

@@ -529,9 +529,9 @@ namespace Evvezo.CrossPromotion
 
         private void OnCompleteDownloadVideo(string localURL)
         {
-            videoCross.LoadCrossVideo(localURL, inHouseAdsData.screen_ratio, inHouseAdsData.loop_video, res2 =>
+            videoCross.LoadCrossVideo(localURL, inHouseAdsData.screen_ratio, inHouseAdsData.loop_video, isLoaded =>
             {
-                if (res2)
+                if (isLoaded)
                 {
                     isLoadVideoCrossSuccess = true;
                     //Show Video

@@ -167,7 +167,6 @@ public class AnalyticsHelper : MonoBehaviour
 	public void LevelProcess(string _action)
 	{
 		if(instance == null) return;
-		var eventName = _action;
 		if(GameUIManager.curTrack != null)
 		{
 			var data = new Dictionary<string, object>
@@ -180,8 +179,8 @@ public class AnalyticsHelper : MonoBehaviour
 				{ "mapId", GameUIManager.curMapView != null ? GameUIManager.curMapView.data.id : " Unknow" },
 				{ "charaterId", GameUIManager.curCharView != null ? GameUIManager.curCharView.data.id : " Unknow" }, 
 			};
-			Analytics.CustomEvent(eventName, data);
-			FirebaseHelper.Log(eventName, data);
+			Analytics.CustomEvent(_action, data);
+			FirebaseHelper.Log(_action, data);
 		}
 	}
 

@@ -46,7 +46,6 @@ public class CRTest : MonoBehaviour
 
 	public void OnLogEvent(string eventName, string eventKey, string eventValue)
 	{
-		var eventNameF = eventName;	
 		var value = new Dictionary<string, string>();
 		// A null or empty key leaves the map empty and ignores eventValue.
 		if (!string.IsNullOrEmpty(eventKey))

@@ -230,7 +230,7 @@ public class FacebookHelper : MonoBehaviour
 		actionOnShareDone = onShareDone;
 		// An empty urlImage shares without an image. url is parsed outside any try, so a malformed
 		// one throws to the caller.
-		FB.ShareLink(new Uri(url), title, description, (string.IsNullOrEmpty(urlImage)) ? null : new Uri(urlImage), OnShareDone);
+		FB.ShareLink(new Uri(url), title, description, string.IsNullOrEmpty(urlImage) ? null : new Uri(urlImage), OnShareDone);
 	}
 
 	private void OnShareDone(IShareResult result)

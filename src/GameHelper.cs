@@ -208,11 +208,10 @@ public class GameHelper : MonoBehaviour {
 
 			AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 			AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
-			AndroidJavaObject chooser = null;
 
 			// The chooser's title is the subject and the text, or the text alone when there is no
 			// subject.
-			chooser = intentClass.CallStatic<AndroidJavaObject>("createChooser", intentObject, string.IsNullOrEmpty(subject) ? shareText : subject + " - " + shareText);
+			AndroidJavaObject chooser = intentClass.CallStatic<AndroidJavaObject>("createChooser", intentObject, string.IsNullOrEmpty(subject) ? shareText : subject + " - " + shareText);
 			currentActivity.Call("startActivity", chooser);
 		}
 		catch (System.Exception ex)

@@ -569,13 +569,12 @@ public class GameUIManager : MonoBehaviour
 
     public void OnLogEvent(string eventName, string eventKey, string eventValue)
     {
-        string name = eventName;
         var param = new Dictionary<string, object>();
         if (!string.IsNullOrEmpty(eventKey))
         {
             param[eventKey] = eventValue;
         }
-        AnalyticsHelper.instance.Event(name, param);
+        AnalyticsHelper.instance.Event(eventName, param);
     }
 
     public void RateMe()
@@ -1431,12 +1430,12 @@ public class GameUIManager : MonoBehaviour
         string errorTitle = string.Empty;
         string errorDetail = string.Empty;
 
-        if (status == ((int)AssetBundleStatus.CheckNull))
+        if (status == (int)AssetBundleStatus.CheckNull)
         {
             errorTitle = LocalizationHelper.Key("PleaseConnectToTheInternet");
             errorDetail = LocalizationHelper.Key("ToDownloadNecessaryFiles");
         }
-        else if (status == ((int)AssetBundleStatus.CheckVersionError) || status == ((int)AssetBundleStatus.AssetNull))
+        else if (status == (int)AssetBundleStatus.CheckVersionError || status == (int)AssetBundleStatus.AssetNull)
         {
             errorTitle = LocalizationHelper.Key("ConnetionWasLost");
             errorDetail = LocalizationHelper.Key("NoInternetNotice");
@@ -1642,7 +1641,7 @@ public class GameUIManager : MonoBehaviour
         {
             if (range <= GameConfig.pointBonus[i].range)
             {
-                return (int)GameConfig.pointBonus[i].score;
+                return GameConfig.pointBonus[i].score;
             }
         }
         return 0;
@@ -1795,7 +1794,7 @@ public class GameUIManager : MonoBehaviour
             // On sign-in, cloud data with more total perfects replaces the local progress;
             // otherwise the local data is pushed to the cloud. Purchase flags from the cloud are
             // kept in both cases.
-            GooglePlayGamesHelper.instance.LoadGameData<PlayerOnCloud>(((onLoadDone, onCloud) => {
+            GooglePlayGamesHelper.instance.LoadGameData<PlayerOnCloud>((onLoadDone, onCloud) => {
                 // A slot never written loads as null: the local data then goes to the cloud.
                 onCloud = onCloud ?? ConvertToCloud(UserData);
                 if (onLoadDone == 1 && onCloud != null)
@@ -1826,14 +1825,14 @@ public class GameUIManager : MonoBehaviour
                     }
                     else
                     {
-                        GooglePlayGamesHelper.instance.SaveGameData<PlayerOnCloud>(((onSaveDone) =>
+                        GooglePlayGamesHelper.instance.SaveGameData<PlayerOnCloud>((onSaveDone) =>
                         {
                             UIToast.instance.Hide();
                             button.interactable = true;
                             GooglePlayGamesHelper.isBusy = false;
                             UILogView.Log("[GooglePlayGamesHelper]: LOAD from Client and SAVE to Cloud");
 
-                        }), ConvertToCloud(UserData));
+                        }, ConvertToCloud(UserData));
                     }
                 }
                 else
@@ -1842,7 +1841,7 @@ public class GameUIManager : MonoBehaviour
                     button.interactable = true;
                     GooglePlayGamesHelper.isBusy = false;
                 }
-            }));
+            });
         }
     }
 
@@ -1907,9 +1906,9 @@ public class GameUIManager : MonoBehaviour
     {
         if (GooglePlayGamesHelper.IsAuthenticated() && !GooglePlayGamesHelper.isBusy)
         {
-            GooglePlayGamesHelper.instance.SaveGameData<PlayerOnCloud>(((onSaveDone) =>
+            GooglePlayGamesHelper.instance.SaveGameData<PlayerOnCloud>((onSaveDone) =>
             {
-            }), ConvertToCloud(UserData));
+            }, ConvertToCloud(UserData));
         }
     }
 
@@ -1918,7 +1917,7 @@ public class GameUIManager : MonoBehaviour
         if (GooglePlayGamesHelper.IsAuthenticated() && !GooglePlayGamesHelper.isBusy)
         {
             GooglePlayGamesHelper.isBusy = true;
-            GooglePlayGamesHelper.instance.LoadGameData<PlayerOnCloud>(((onLoadDone, onCloud) => {
+            GooglePlayGamesHelper.instance.LoadGameData<PlayerOnCloud>((onLoadDone, onCloud) => {
                 if (onLoadDone == 1 && onCloud != null)
                 {
                     // In GPGLoad the side with more unlocked stages wins.
@@ -1932,7 +1931,7 @@ public class GameUIManager : MonoBehaviour
                 // Cleared after a failed load too, so later saves and loads still run.
                 GooglePlayGamesHelper.isBusy = false;
 
-            }));
+            });
         }
     }
 

@@ -69,7 +69,7 @@ public class GooglePlayGamesHelper : MonoBehaviour
     {
         // The "authenticated" PlayerPref holds 1 or 0 from the last sign-in attempt, so a sign-in
         // from an earlier launch is repeated here.
-        UILogView.Log("[GPGHelper] Authenticate: " + Social.localUser.authenticated + "/" + (PlayerPrefs.GetInt("authenticated", 0) == 1 ? true : false));
+        UILogView.Log("[GPGHelper] Authenticate: " + Social.localUser.authenticated + "/" + (PlayerPrefs.GetInt("authenticated", 0) == 1));
         if(Social.localUser.authenticated || PlayerPrefs.GetInt("authenticated", 0) == 1) {
             SignIn(null);
         }
@@ -465,13 +465,11 @@ public class GooglePlayGamesHelper : MonoBehaviour
         // Save encodes the JsonUtility output as ASCII and load decodes it the same way, so both
         // sides must change together. Characters outside ASCII do not survive; "é" is read back as
         // "?".
-        byte[] d = Encoding.ASCII.GetBytes(ToString<T>(data));
-        SavedGameMetadataUpdate metaData;
-        var builder = new SavedGameMetadataUpdate.Builder();
+        byte[] bytes = Encoding.ASCII.GetBytes(ToString<T>(data));
         // The builder sets no fields, so the commit changes only the data bytes.
-        metaData = builder.Build();
+        SavedGameMetadataUpdate metaData = new SavedGameMetadataUpdate.Builder().Build();
 
-        ((PlayGamesPlatform)Social.Active).SavedGame.CommitUpdate(game, metaData, d, (SavedGameRequestStatus status, ISavedGameMetadata savedMeta) => {
+        ((PlayGamesPlatform)Social.Active).SavedGame.CommitUpdate(game, metaData, bytes, (SavedGameRequestStatus status, ISavedGameMetadata savedMeta) => {
             UILogView.Log("[GPGHelper] OnSaveGameDone Read: " + status + "   " + savedMeta?.LastModifiedTimestamp);
             actionOnDone((int)status);
         });
@@ -522,8 +520,7 @@ public class GooglePlayGamesHelper : MonoBehaviour
     {
         try
         {
-            string s = UnityEngine.JsonUtility.ToJson((T)data);
-            return s;
+            return UnityEngine.JsonUtility.ToJson((T)data);
         }
         catch ( Exception e )
         {
@@ -535,9 +532,7 @@ public class GooglePlayGamesHelper : MonoBehaviour
     private object ToObject<T> (string data) where T : class
     {
         try {
-
-            T obj = UnityEngine.JsonUtility.FromJson<T>(data);
-            return obj;
+            return UnityEngine.JsonUtility.FromJson<T>(data);
         }
         catch (Exception e) {
             UILogView.LogError("[GPGHelper] ToObject: " + e.Message + "\n" + e.StackTrace);

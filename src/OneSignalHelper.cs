@@ -95,8 +95,7 @@ public class OneSignalHelper : MonoBehaviour {
             // additionalData is enumerated without a null check, unlike payload.
             foreach (var item in payload.additionalData)
             {
-                string tempString = additionalData;
-                additionalData = tempString + item.Key + ": " + item.Value;
+                additionalData += item.Key + ": " + item.Value;
             }
 
             UILogView.Log("[OneSignal] HandleNotificationReceived: " + note);

@@ -127,7 +127,7 @@ public class TrackBase
         speed = 0.135f;
         smoothCam = 5;
         zoomCam = new float[] { 8, 5, 6, 9, 10 };
-        updateTime = new DateTime().ToString(); ;
+        updateTime = new DateTime().ToString();
     }
 
     /// <summary>

@@ -57,7 +57,7 @@ public class PopupGameOver : MonoBehaviour
     public void Show(int score, int perfect, int rank, int process)
     {
         // The localization key ends in the player's highest perfect rank in this game.
-        perfectStatus = LocalizationHelper.Key(string.Concat("perfectMesList_" + MapRegenaration.instance.player.maxPerfectRanksInGame));
+        perfectStatus = LocalizationHelper.Key("perfectMesList_" + MapRegenaration.instance.player.maxPerfectRanksInGame);
 
         // An exception here is logged and the popup still opens below, with whatever state was set
         // before it.
@@ -285,7 +285,7 @@ public class PopupGameOver : MonoBehaviour
             {
                 buttonRebornByAds.gameObject.SetActive(true);
                 buttonRebornByNone.gameObject.SetActive(false);
-                note.text = LocalizationHelper.Key("WatchAVideo") + "\n" + LocalizationHelper.Key("ToContinueFromLastCheckpoint"); ;
+                note.text = LocalizationHelper.Key("WatchAVideo") + "\n" + LocalizationHelper.Key("ToContinueFromLastCheckpoint");
                 StartCoroutine(DoCheckReborn());
             }
             else
@@ -331,7 +331,7 @@ public class PopupGameOver : MonoBehaviour
             if (totalPlayTime > dieCountToShowAds)
             {
                 // One death per full minute, at least one: 150 s adds 2, 40 s adds 1.
-                int numToAdd = (int)(totalPlayTime / (60f));
+                int numToAdd = (int)(totalPlayTime / 60f);
                 if (numToAdd >= 1)
                 {
                     dieCount += numToAdd;

@@ -26,7 +26,7 @@ namespace MultiThread
 		/// </summary>
 		public static Coroutine StartCoroutineAsync(this MonoBehaviour behaviour, IEnumerator routine)
 		{
-			return behaviour.StartCoroutineAsync(routine, out var tmpTask);
+			return behaviour.StartCoroutineAsync(routine, out _);
 		}
 	}
 }

@@ -28,8 +28,7 @@ namespace ValuePotion
             this.dimension = dimension;
             this.requestAdCallback = callback;
 
-            Guid g = Guid.NewGuid();
-            uuid = g.ToString();
+            uuid = Guid.NewGuid().ToString();
 		}
 
 		public string GetUUID(){ return uuid; }

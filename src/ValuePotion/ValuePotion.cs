@@ -33,7 +33,7 @@ namespace ValuePotion
                 return null;
             int[] newItemIds = new int[itemIds.Length - 1];
             for (int i = 0; i < newItemIds.Length; i++)
-                newItemIds[i] = itemIds[(i + 1)];
+                newItemIds[i] = itemIds[i + 1];
             AdItem a = new AdItem(containerId, itemIds[0]);
             itemIds = newItemIds;
             return a;

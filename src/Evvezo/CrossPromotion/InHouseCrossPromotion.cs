@@ -168,10 +168,9 @@ namespace Evvezo.CrossPromotion
                     {
                         if (!string.IsNullOrEmpty(res.text) && res.text.Contains("cross_items"))
                         {
-                            var output = res.text;
                             try
                             {
-                                inHouseAdsData = Pathfinding.Serialization.JsonFx.JsonReader.Deserialize<InHouseCrossData>(output);
+                                inHouseAdsData = Pathfinding.Serialization.JsonFx.JsonReader.Deserialize<InHouseCrossData>(res.text);
                                 ProcessInHouseConfig();
                             }
                             catch (Exception e)
@@ -507,9 +506,7 @@ namespace Evvezo.CrossPromotion
                 }
             }
 
-            int result = charResult[0] * 10 + charResult[1];
-
-            return result;
+            return charResult[0] * 10 + charResult[1];
         }
 
         private void OnCompleteLoadImage(WWW res)
@@ -692,14 +689,12 @@ namespace Evvezo.CrossPromotion
 
         private string GetFileCache(string link)
         {
-            string fileCacheName = "AmaCross/" + System.IO.Path.GetFileNameWithoutExtension(link) + ".jpg";
-            return fileCacheName;
+            return "AmaCross/" + System.IO.Path.GetFileNameWithoutExtension(link) + ".jpg";
         }
 
         private string GetFileCacheVideo()
         {
-            string fileCacheVideo = "AmaCross/video.mp4";
-            return fileCacheVideo;
+            return "AmaCross/video.mp4";
         }
 
         private void ShowLog(string msg)
